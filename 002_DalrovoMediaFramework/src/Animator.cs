@@ -50,6 +50,14 @@ namespace Dalrovo.MediaFramework
                     // fastest at the start; e.g. r=0.5 gives about 0.62.
                     percent = current != 0 ? Math.Log(((current / total) * (Math.E - 1)) + 1) : 0;
                     break;
+                case Curve.EaseIn:
+                    // Squares the ratio, so it starts slowly and speeds up; r=0.5 gives 0.25.
+                    percent = (current / total) * (current / total);
+                    break;
+                case Curve.Sine:
+                    // Half a cosine wave from 0 to 1: slow at both ends, fastest in the middle.
+                    percent = (1 - Math.Cos((current / total) * Math.PI)) / 2;
+                    break;
                 default:
                     percent = current / total;
                     break;
@@ -96,7 +104,13 @@ namespace Dalrovo.MediaFramework
         public enum Curve
         {
             Linear,
-            Logarithmic
+            Logarithmic,
+            /// <summary>
+            /// No easing: the value moves in a straight line, as with Linear.
+            /// </summary>
+            None,
+            EaseIn,
+            Sine
         }
 
         #endregion

@@ -60,6 +60,9 @@ namespace Dalrovo.MediaFramework.Graphics
                   var pixel = br.ReadUInt32();
                   if (row < Height && column < Width)
                      _bufferPointer[row * Width + column] = pixel;
+                  // Skips the factor-1 unsampled pixels after it, up to the end of the row.
+                  for (var skip = 1; skip < reductionFactor && x + skip < width; skip++)
+                     br.ReadUInt32();
                }
                // Skips the factor-1 unsampled rows; at factor 1 nothing is skipped.
                for (var x = 0; x < width * (reductionFactor - 1); x++)
