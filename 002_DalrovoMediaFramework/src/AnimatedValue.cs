@@ -19,7 +19,7 @@ namespace Dalrovo.MediaFramework
 
         #region Constructors
 
-        public AnimatedValue(T value, Animator.Curve curve)
+        public AnimatedValue(T value, Animator.Curve curve = Animator.Curve.Linear)
         {
             SetValue(value);
             Curve = curve;

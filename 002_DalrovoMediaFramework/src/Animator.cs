@@ -28,7 +28,7 @@ namespace Dalrovo.MediaFramework
             return Interpolate(start, finish, 1, percent, Curve.Linear);
         }
 
-        public static T Interpolate<T>(T start, T finish, double total, double current, Curve curve)
+        public static T Interpolate<T>(T start, T finish, double total, double current, Curve curve = Curve.Linear)
         {
             // A total of exactly 1 is rescaled to e; current is scaled by the same factor, so the
             // ratio is unchanged.

@@ -11,6 +11,11 @@ namespace Dalrovo.Zoing
         /// </summary>
         public static Random Random { get { return _Random; } }
         public static bool HasMode(RunModes mode) { return RunModes.None.HasFlag(mode); }
+        /// <summary>
+        /// In frames, so one second at 60 frames a second. Half of it is the 30-frame turn of a
+        /// widget when the screen rotates.
+        /// </summary>
+        public static readonly int AnimationDuration = 60;
         #region "UI Element Colors"
         /// <summary>
         /// Colour channels are in RGBA order, with alpha last.

@@ -8,7 +8,7 @@ namespace Dalrovo.Infrastructure.Analytics
 		/// <summary>
 		/// Currently does nothing regardless of its arguments.
 		/// </summary>
-		public void LogDebug(String message, Boolean includeMemoryData)
+		public void LogDebug(String message, Boolean includeMemoryData = false)
 		{
 		}
 

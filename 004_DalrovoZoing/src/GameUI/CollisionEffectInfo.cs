@@ -1,6 +1,5 @@
 using System;
 using Dalrovo.MediaFramework;
-using Dalrovo.MediaFramework.Animator;
 using Dalrovo.MediaFramework.Graphics;
 using Dalrovo.Zoing.MediaTools;
 using Dalrovo.Zoing.UI;

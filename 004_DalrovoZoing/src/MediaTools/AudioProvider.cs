@@ -34,7 +34,7 @@ namespace Dalrovo.Zoing.MediaTools
 		/// <summary>
 		/// Returns the sample so a caller can stop a looping sound later.
 		/// </summary>
-		public AudioSample Play(DefinedSample name, Point position, bool loop)
+		public AudioSample Play(DefinedSample name, Point position, bool loop = false)
 		{
 			var result = GetSample(name);
 			Play(result, new Point3D(position.X, position.Y, 0f), loop);

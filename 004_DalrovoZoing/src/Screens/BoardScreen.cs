@@ -7,7 +7,6 @@ using Dalrovo.MediaFramework.Graphics;
 using Dalrovo.Zoing.Collections;
 using Dalrovo.Zoing.GameUI;
 using Dalrovo.Zoing.MediaTools;
-using Dalrovo.Zoing.Persistence;
 using Dalrovo.Zoing.Physics;
 using Dalrovo.Zoing.UI;
 using Device = Dalrovo.MediaFramework.Device;

@@ -5,9 +5,7 @@ namespace Dalrovo.Zoing.Screens
     using Dalrovo.MediaFramework.Sound;
     using Dalrovo.Zoing.GameUI;
     using Dalrovo.Zoing.Levels;
-    using Dalrovo.Zoing.Media;
     using Dalrovo.Zoing.UI;
-    using Dalrovo.Zoing.UI.Controls;
 
 
 

@@ -1,6 +1,5 @@
 namespace Dalrovo.Zoing.Screens
 {
-    using Dalrovo.Zoing.Media;
     using Dalrovo.Zoing.UI;
 
 

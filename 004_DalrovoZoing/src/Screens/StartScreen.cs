@@ -205,10 +205,10 @@ namespace Dalrovo.Zoing.Screens
 
 			// Every ship speed falls in the range 0.1 to 0.2.
 			yield return new ShipInfo(ShipType.Ice, Direction.East, 0.5, 0.5, 0.1 + (random.NextDouble() * 0.1));
-			yield return new ShipInfo(ShipType.Hero, random.Next(2) == 0 ? Direction.East : Direction.West, 0.5, height / 2, 0.1 + (random.NextDouble() * 0.1));
+			yield return new ShipInfo(ShipType.Hero, random.Next(2) == 0 ? Direction.East : Direction.West, 0.5, height / 2 + 0.5, 0.1 + (random.NextDouble() * 0.1));
 			yield return new ShipInfo(ShipType.Fire, Direction.East, 0.5, height - 0.5, 0.1 + (random.NextDouble() * 0.1));
 			yield return new ShipInfo(ShipType.Fire, Direction.East, width - 0.5, 0.5, 0.1 + (random.NextDouble() * 0.1));
-			yield return new ShipInfo(ShipType.Hero, random.Next(2) == 0 ? Direction.East : Direction.West, width - 0.5, height / 2, 0.1 + (random.NextDouble() * 0.1));
+			yield return new ShipInfo(ShipType.Hero, random.Next(2) == 0 ? Direction.East : Direction.West, width - 0.5, height / 2 + 0.5, 0.1 + (random.NextDouble() * 0.1));
 			yield return new ShipInfo(ShipType.Ice, Direction.East, width - 0.5, height - 0.5, 0.1 + (random.NextDouble() * 0.1));
 		}
 

@@ -137,7 +137,7 @@ namespace Dalrovo.Zoing.Screens
                     Gate              = 600,
                     Goals             = new [] { new Point(1, 4), new Point(2, 4) },
                     Ships             = new [] { new ShipInfo(ShipType.Hero, Direction.East, 0.5, 0.5, 0.040) },
-                    Walls             = new [] { new WallInfo(1, 4, WallInfo.WallMask.North), new WallInfo(2, 4, WallInfo.WallMask.West) },
+                    Walls             = new [] { new WallInfo(new Point(1, 4), WallInfo.WallMask.North), new WallInfo(new Point(2, 4), WallInfo.WallMask.West) },
                     CompletionChecker = (tutorial) => tutorial.AchievedAllGoals,
                     Steps             = new []
                     {
@@ -160,26 +160,26 @@ namespace Dalrovo.Zoing.Screens
         }
 
         /// <summary>
-        /// Wraps lesson data in a Level. The next-level action does nothing because moving between
-        /// lessons goes through CompletionAction instead.
+        /// Wraps lesson data in a Level. The score saver does nothing because lessons keep no
+        /// scores; the level starts as unlocked but not yet played.
         /// </summary>
         private static Level GetLevel(TutorialData tutorialData, Func<string, string> uniqueIdGenerator, int levelNumber)
         {
             return new Level(
-                nextLevelAction        : () => { },
-                levelInfo              : new LevelInfo(
+                scoreSaver             : () => { },
+                info                   : new LevelInfo(
                                             width              : tutorialData.Width,
                                             height             : tutorialData.Height,
                                             walls              : GetWalls(tutorialData.Width, tutorialData.Height, tutorialData),
                                             goals              : tutorialData.Goals,
                                             ships              : tutorialData.Ships,
                                             diagonals          : new DiagonalInfo[0],
-                                            gateTime           : tutorialData.Gate,
-                                            timeIntervalAmount : 1,
+                                            gate               : tutorialData.Gate,
+                                            requiredStars      : 0,
                                             uniqueIdGenerator  : uniqueIdGenerator
                                          ),
-                timeIntervalInTicks    : 1800,
-                levelNumber            : levelNumber
+                score                  : int.MaxValue - 1,
+                number                 : levelNumber
             );
         }
 
@@ -290,10 +290,10 @@ namespace Dalrovo.Zoing.Screens
                 (
                     start              : _finger.Bounds.Value.Center,
                     finish             : step.Finish,
-                    updateLevelAndUI   : step.TouchScreen,
+                    isTouchingScreen   : step.TouchScreen,
                     duration           : step.Duration,
-                    completionCheck    : () => (step.CompletionCheck(this)),
-                    callback           : gestureCompleteCallback
+                    completionChecker  : () => (step.CompletionCheck(this)),
+                    completionAction   : gestureCompleteCallback
                 );
             }
         }
@@ -317,7 +317,7 @@ namespace Dalrovo.Zoing.Screens
                     // lesson. With four lessons, lesson 3 gives Quit.
                     CompletionAction =
                         (control == _replay) ? GameCompletionAction.Replay :
-                        (control == _checkmark && TutorialNumber < (TutorialCount - 1)) ? GameCompletionAction.Next :
+                        (control == _checkmark && TutorialNumber < (TutorialCount - 1)) ? GameCompletionAction.NextLevel :
                         GameCompletionAction.Quit;
                     _shouldExit      = true;
                 }
@@ -350,12 +350,12 @@ namespace Dalrovo.Zoing.Screens
                 // The dim layer is 1.1 times the screen so it still covers the edges.
                 Symbol dim = new Symbol
                 (
-                    animationElementCallback : AddAnimationElement,
-                    unitTexture              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.SolidSquare),
-                    filterColor              : new Color(0, 0, 0, 0.6f),
+                    renderer                 : AddAnimationElement,
+                    baseGraphic              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.SolidSquare),
+                    baseColor                : new Color(0, 0, 0, 0.6f),
                     bounds                   : new Rectangle(ScreenSizeInBoardUnits * 1.1f, CenterOfScreenInBoardUnits),
-                    transformDirection       : () => (Direction.None),
-                    translucent              : false
+                    directionProvider        : () => (Direction.None),
+                    doSwell                  : false
                 );
 
                 dim.Alpha.BeginAnimation(0, 1, 60);
@@ -367,12 +367,12 @@ namespace Dalrovo.Zoing.Screens
 
                 _replay = new Symbol
                 (
-                    animationElementCallback : AddAnimationElement,
-                    unitTexture              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Redo),
-                    filterColor              : Constants.ColorReplay,
+                    renderer                 : AddAnimationElement,
+                    baseGraphic              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Redo),
+                    baseColor                : Constants.ColorReplay,
                     bounds                   : new Rectangle(desiredSize, BoardSize.ToPoint() * new Point(0.5f, 0.15f)),
-                    transformDirection       : GetDownDirection,
-                    translucent              : true
+                    directionProvider        : GetDownDirection,
+                    doSwell                  : true
                 );
 
                 _replay.Alpha.BeginAnimation(0, 1, 60);
@@ -380,12 +380,12 @@ namespace Dalrovo.Zoing.Screens
 
                 _checkmark = new Symbol
                 (
-                    animationElementCallback : AddAnimationElement,
-                    unitTexture              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Checkmark),
-                    filterColor              : Constants.ColorCheckmark,
+                    renderer                 : AddAnimationElement,
+                    baseGraphic              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Checkmark),
+                    baseColor                : Constants.ColorCheckmark,
                     bounds                   : new Rectangle(desiredSize * 1.2f, CenterOfScreenInBoardUnits),
-                    transformDirection       : GetDownDirection,
-                    translucent              : true
+                    directionProvider        : GetDownDirection,
+                    doSwell                  : true
                 );
 
                 _checkmark.Alpha.BeginAnimation(0, 1, 60);
@@ -393,12 +393,12 @@ namespace Dalrovo.Zoing.Screens
 
                 _quit = new Symbol
                 (
-                    animationElementCallback : AddAnimationElement,
-                    unitTexture              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Quit),
-                    filterColor              : Constants.ColorQuit,
+                    renderer                 : AddAnimationElement,
+                    baseGraphic              : ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Quit),
+                    baseColor                : Constants.ColorQuit,
                     bounds                   : new Rectangle(desiredSize, BoardSize.ToPoint() * new Point(0.5f, 0.85f)),
-                    transformDirection       : GetDownDirection,
-                    translucent              : true
+                    directionProvider        : GetDownDirection,
+                    doSwell                  : true
                 );
 
                 _quit.Alpha.BeginAnimation(0, 1, 60);

@@ -1,6 +1,6 @@
 using System;
 using Dalrovo.MediaFramework;
-using Dalrovo.MediaFramework.Animator;
+using static Dalrovo.MediaFramework.Animator;
 using Dalrovo.MediaFramework.Graphics;
 
 namespace Dalrovo.Zoing.UI

@@ -17,7 +17,7 @@ namespace Dalrovo.Zoing.UI
             Rectangle bounds,
             Point offset,
             Func<Direction> directionProvider,
-            bool doSwell)
+            bool doSwell = true)
             : base(
                 renderer,
                 baseGraphic,

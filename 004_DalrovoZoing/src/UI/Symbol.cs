@@ -10,7 +10,7 @@ namespace Dalrovo.Zoing.UI
     /// </summary>
     public class Symbol : ControllableWidget
     {
-        public Symbol(Action<MediaTools.AnimationElement> renderer, MediaTools.IGraphicElement baseGraphic, Color baseColor, Rectangle bounds, Func<Direction> directionProvider, bool doSwell)
+        public Symbol(Action<MediaTools.AnimationElement> renderer, MediaTools.IGraphicElement baseGraphic, Color baseColor, Rectangle bounds, Func<Direction> directionProvider, bool doSwell = true)
             : base(renderer, bounds, directionProvider, doSwell)
         {
             if (baseGraphic == null)

@@ -1,0 +1,9 @@
+namespace Dalrovo.Zoing
+{
+    public enum AdUnit
+    {
+        StartScreen,
+        Pause,
+        ScoreSummary
+    }
+}

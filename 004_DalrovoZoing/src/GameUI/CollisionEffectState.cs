@@ -1,0 +1,11 @@
+namespace Dalrovo.Zoing.GameUI
+{
+    public enum CollisionEffectState
+    {
+        Normal,
+        Frozen,
+        Burning,
+        Evaporating,
+        Fizzling
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dalrovo.Zoing.GameUI
+{
+    public enum GoalState
+    {
+        Pending,
+        Achieved
+    }
+}

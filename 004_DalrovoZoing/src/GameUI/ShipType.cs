@@ -1,0 +1,9 @@
+namespace Dalrovo.Zoing.GameUI
+{
+    public enum ShipType
+    {
+        Hero,
+        Ice,
+        Fire
+    }
+}

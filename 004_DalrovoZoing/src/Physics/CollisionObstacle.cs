@@ -1,0 +1,10 @@
+namespace Dalrovo.Zoing.Physics
+{
+    public enum CollisionObstacle
+    {
+        None,
+        Wall,
+        Diagonal,
+        Ship
+    }
+}
