@@ -5,7 +5,6 @@ using Android.Content.Res;
 using Android.Media;
 using Dalrovo.MediaFramework.Audio;
 using Dalrovo.MediaFramework.Graphics;
-using Dalrovo.MediaFramework.Random;
 
 namespace Dalrovo.ZoingAndroid
 {

@@ -46,6 +46,7 @@ namespace Dalrovo.ZoingAndroid
         private readonly string _audioSampleRate;
 
         private Dalrovo.Zoing.View _view;
+        private AndroidAudioManager _audioManager;
 
         private Dalrovo.MediaFramework.Graphics.Point _firstTouch;
         private Dalrovo.MediaFramework.Graphics.Point _lastTouch;
@@ -83,6 +84,20 @@ namespace Dalrovo.ZoingAndroid
             base.OnLoad(e);
 
             Run();
+        }
+
+        protected override void OnRenderFrame(OpenTK.FrameEventArgs e)
+        {
+            base.OnRenderFrame(e);
+
+            // The game view is created in the first frame, when the context is current and the
+            // size is known. Samples that failed to play are retried once a frame.
+            if (_view == null)
+            {
+                _view = CreateView();
+            }
+
+            _view.RenderFrame(_audioManager.PlayFailedSamples, SwapBuffers);
         }
 
         private FileManager CreateFileManager()
@@ -144,13 +159,13 @@ namespace Dalrovo.ZoingAndroid
             // callback is never called.
             if (currentNetwork != null && currentNetwork.IsConnected && currentNetwork.IsAvailable)
             {
-                string localFileName = await DownloadManager.DownloadFile(logger, url);
+                string document = await DownloadManager.DownloadFile(logger, url);
 
-                if (localFileName != null)
+                if (document != null)
                 {
                     // The callback is marshalled onto the view's thread, because the download
                     // finishes on whatever thread the awaited task resumes on.
-                    this.Invoke(() => callback(localFileName));
+                    this.Invoke(() => callback(document));
                 }
             }
         }
@@ -268,7 +283,7 @@ namespace Dalrovo.ZoingAndroid
 
             FileManager fileManager = CreateFileManager();
             Settings settings = CreateSettings(fileManager, logger);
-            AndroidAudioManager audioManager = new AndroidAudioManager(_activity, () => settings.Mute);
+            AndroidAudioManager audioManager = _audioManager = new AndroidAudioManager(_activity, () => settings.Mute);
 
             return new Dalrovo.Zoing.View(Width,
                             Height,
