@@ -64,8 +64,9 @@ namespace Dalrovo.MediaFramework.Graphics
                   for (var skip = 1; skip < reductionFactor && x + skip < width; skip++)
                      br.ReadUInt32();
                }
-               // Skips the factor-1 unsampled rows; at factor 1 nothing is skipped.
-               for (var x = 0; x < width * (reductionFactor - 1); x++)
+               // Skips the factor-1 unsampled rows, or as many as are left after the last
+               // sampled row; at factor 1 nothing is skipped.
+               for (var x = 0; x < width * Math.Min(reductionFactor - 1, height - y - 1); x++)
                   br.ReadInt32();
             }
          }
