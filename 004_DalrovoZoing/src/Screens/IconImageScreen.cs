@@ -73,8 +73,8 @@ namespace Dalrovo.Zoing.Screens
         private static IEnumerable<ShipInfo> GetShips(int width)
         {
             // Places the hero in the centre of the last column, e.g. width 5 gives x = 3.5, y =
-            // 0.5, heading south.
-            yield return new ShipInfo(ShipType.Hero, Direction.South, width - 1.5, 0.5, 0.13);
+            // 0.5, heading west along the top row to the corner diagonal at (0, 0).
+            yield return new ShipInfo(ShipType.Hero, Direction.West, width - 1.5, 0.5, 0.13);
         }
 
 
