@@ -1,7 +1,8 @@
-// Stand-in for Mono.Android's Android.Media: there is no sound device, so a sound pool only keeps track of ids.
+// Stand-in for Mono.Android's Android.Media: there is no sound device, so a sound pool only keeps track of ids and volumes.
 using System.Collections.Generic;
 using System.IO;
 using Android.Content.Res;
+using Android.Views;
 
 namespace Android.Media
 {
@@ -18,7 +19,6 @@ namespace Android.Media
     public class SoundPool
     {
         private readonly HashSet<int> _sounds = new HashSet<int>();
-        private readonly HashSet<int> _streams = new HashSet<int>();
         private int _lastSoundId;
         private int _lastStreamId;
 
@@ -27,7 +27,13 @@ namespace Android.Media
         }
 
         /// <summary>
-        /// Answers a new sound id, or 0 when the asset does not exist.
+        /// The streams playing, each with its sound id and left and right volumes.
+        /// </summary>
+        internal Dictionary<int, (int Sound, float Left, float Right)> Streams { get; } = new Dictionary<int, (int, float, float)>();
+
+        /// <summary>
+        /// Answers a new sound id, or 0 when the asset does not exist. As on a device, the sound
+        /// loads in the background: it plays from the next turn of the main thread on.
         /// </summary>
         public int Load(AssetFileDescriptor afd, int priority)
         {
@@ -36,12 +42,13 @@ namespace Android.Media
                 return 0;
             }
 
-            _sounds.Add(++_lastSoundId);
-            return _lastSoundId;
+            int soundId = ++_lastSoundId;
+            View.PostToMainThread(() => _sounds.Add(soundId));
+            return soundId;
         }
 
         /// <summary>
-        /// Answers a new stream id, or 0 when the sound was never loaded.
+        /// Answers a new stream id, or 0 when the sound is not loaded yet or was never loaded.
         /// </summary>
         public int Play(int soundID, float leftVolume, float rightVolume, int priority, int loop, float rate)
         {
@@ -50,13 +57,13 @@ namespace Android.Media
                 return 0;
             }
 
-            _streams.Add(++_lastStreamId);
+            Streams.Add(++_lastStreamId, (soundID, leftVolume, rightVolume));
             return _lastStreamId;
         }
 
         public void Stop(int streamID)
         {
-            _streams.Remove(streamID);
+            Streams.Remove(streamID);
         }
     }
 
