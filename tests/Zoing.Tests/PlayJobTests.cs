@@ -200,6 +200,18 @@ namespace Zoing.Tests
         }
 
         /// <summary>Leaves a file where the game keeps its files in the given HOME, before the app starts there.</summary>
+        [Fact]
+        public void LeaveDuringTheEntrance_SavesNoGame()
+        {
+            using (App app = new App().Start())
+            {
+                TapLevel(app, Carousel(app), 1);
+                WaitFor<Board>(app, b => b.State < ScreenState.EntranceFinish);
+                app.Close();
+                Assert.False(File.Exists(app.GamePath("Zoing Game.xml")));
+            }
+        }
+
         private static void WriteGameFile(string home, string name, string text) =>
             File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(home, ".local", "share", "Zoing", "Zoing Files")).FullName, name), text);
 

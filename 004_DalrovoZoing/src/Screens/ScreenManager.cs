@@ -84,8 +84,9 @@ namespace Dalrovo.Zoing.Screens
             {
                 var board = _screen as Board;
 
-                // Tutorials are never saved; only ordinary boards persist their state.
-                if ((board != null) && !(board is Tutorial))
+                // Tutorials are never saved; only ordinary boards persist their state, once their
+                // entrance has placed the goals, diagonals and ships.
+                if ((board != null) && !(board is Tutorial) && board.State >= ScreenState.EntranceFinish)
                 {
                     _resourceProvider.GameManager.SaveGame(board.SavedGameDetails);
                 }
