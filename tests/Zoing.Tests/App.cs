@@ -48,16 +48,17 @@ namespace Zoing.Tests
 
         public string GamePath(string name) => Path.Combine(Context.FilesFolder, "Zoing Files", name);
 
+        /// <summary>A field or property of any visibility, of the object's type or a base type.</summary>
         public static object Field(object owner, string name)
         {
-            Type type = owner.GetType();
-            FieldInfo field = null;
-            while (field == null && type != null)
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            for (Type type = owner.GetType(); ; type = type.BaseType)
             {
-                field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                type = type.BaseType;
+                FieldInfo field = type.GetField(name, flags);
+                if (field != null) return field.GetValue(owner);
+                PropertyInfo property = type.GetProperty(name, flags);
+                if (property != null) return property.GetValue(owner);
             }
-            return field.GetValue(owner);
         }
 
         /// <summary>Starts the app as the Launcher does and waits for its game view.</summary>

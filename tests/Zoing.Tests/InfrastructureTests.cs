@@ -48,20 +48,12 @@ namespace Zoing.Tests
 
     internal static class Privates
     {
-        public static object Get(object target, string name)
-        {
-            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-            var type = target.GetType();
-            var field = type.GetField(name, flags);
-            return field != null ? field.GetValue(target) : type.GetProperty(name, flags).GetValue(target);
-        }
-
         /// <summary>The outcome Experiment keeps for the player: "inactive", "control", a group name or null.</summary>
         public static string Outcome(Experiment experiment)
         {
-            if ((bool)Get(experiment, "_isInactive")) return "inactive";
-            if ((bool)Get(experiment, "_isControl")) return "control";
-            return (string)Get(experiment, "_assignedGroup");
+            if ((bool)App.Field(experiment, "_isInactive")) return "inactive";
+            if ((bool)App.Field(experiment, "_isControl")) return "control";
+            return (string)App.Field(experiment, "_assignedGroup");
         }
     }
 

@@ -31,10 +31,10 @@ namespace Zoing.Tests
 
                 Board board = WaitFor<Board>(app, b => b.Level.Number == 4);
                 Assert.True(app.Do(() => board.State) < ScreenState.Main, "the board plays its entrance");
-                WaitFor<Board>(app, b => b == board && b.State == ScreenState.Main && (bool)Prop(b, "CountdownInProgress"));
+                WaitFor<Board>(app, b => b == board && b.State == ScreenState.Main && (bool)App.Field(b, "CountdownInProgress"));
                 string fullTime = app.Do(() => ScoreText(board));
                 Assert.Equal(0, app.Do(() => board.FramesElapsed));
-                WaitFor<Board>(app, b => b == board && !(bool)Prop(b, "CountdownInProgress"));
+                WaitFor<Board>(app, b => b == board && !(bool)App.Field(b, "CountdownInProgress"));
 
                 // "\" over square (0,4) turns the southbound hero east, into the ice ship.
                 Drag(app, board, new Point(0, 4), new Point(1, 5));
@@ -232,20 +232,17 @@ namespace Zoing.Tests
         /// <summary>Waits for a board past its countdown with the pause button shown, and taps that button.</summary>
         private static Board PauseWhenPlaying(App app, Func<Board, bool> which)
         {
-            Board board = WaitFor<Board>(app, b => which(b) && b.State == ScreenState.Main && !(bool)Prop(b, "CountdownInProgress") &&
+            Board board = WaitFor<Board>(app, b => which(b) && b.State == ScreenState.Main && !(bool)App.Field(b, "CountdownInProgress") &&
                 App.Field(b, "_countdownText") == null && ((Symbol)App.Field(b, "_pause")).Alpha.Value == 1);
             TapWidget(app, board, board, "_pause");
             app.WaitFor(() => app.Do(() => (bool)App.Field(board, "_paused") && ((Symbol)App.Field(board, "_continue")).Alpha.Value == 1));
             return board;
         }
 
-        private static object Prop(object owner, string name) =>
-            owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
-
-        private static IEnumerable<Ship> Ships(Board board) => (IEnumerable<Ship>)Prop(board, "Ships");
+        private static IEnumerable<Ship> Ships(Board board) => (IEnumerable<Ship>)App.Field(board, "Ships");
 
         private static Diagonal Mirror(Board board, int x, int y) =>
-            ((Dalrovo.Zoing.Collections.WidgetDictionary<Diagonal>)Prop(board, "Diagonals")).TryGetValue(new Point(x, y), out Diagonal d) ? d : null;
+            ((Dalrovo.Zoing.Collections.WidgetDictionary<Diagonal>)App.Field(board, "Diagonals")).TryGetValue(new Point(x, y), out Diagonal d) ? d : null;
 
         private static CollisionEffectState Effect(Ship ship) => ((CollisionEffect)App.Field(ship, "_collisionEffect")).State;
 

@@ -114,8 +114,8 @@ namespace Zoing.Tests
 
         private static Dictionary<string, string> Experiments(Settings settings)
         {
-            var manager = (ExperimentManager)Privates.Get(settings, "ExperimentManager");
-            return ((Dictionary<string, Experiment>)Privates.Get(manager, "_experiments")).ToDictionary(pair => pair.Key, pair => Privates.Outcome(pair.Value));
+            var manager = (ExperimentManager)App.Field(settings, "ExperimentManager");
+            return ((Dictionary<string, Experiment>)App.Field(manager, "_experiments")).ToDictionary(pair => pair.Key, pair => Privates.Outcome(pair.Value));
         }
     }
 }
