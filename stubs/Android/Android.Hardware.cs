@@ -83,85 +83,45 @@ namespace Android.Hardware
         }
 
         /// <summary>
-        /// Android's formula: the east vector is geomagnetic x gravity, north is gravity x east,
-        /// both normalised, and they form the rows of R with the normalised gravity. Fails when the
-        /// device is close to free fall or the field is (almost) parallel to gravity.
+        /// The rows of R are the device's east, north and up axes: up is the gravity, east is
+        /// square to both the magnetic field and up, and north completes the two. Fails when the
+        /// gravity is too weak (free fall) or the field is (almost) parallel to it. I is not computed.
         /// </summary>
         public static bool GetRotationMatrix(float[] R, float[] I, float[] gravity, float[] geomagnetic)
         {
-            float ax = gravity[0], ay = gravity[1], az = gravity[2];
-            float normsqA = ax * ax + ay * ay + az * az;
-            const float g = 9.81f;
-            const float freeFallGravitySquared = 0.01f * g * g;
-            if (normsqA < freeFallGravitySquared)
+            float[] up = Normalize(gravity);
+            float[] east = Normalize(Cross(geomagnetic, gravity));
+            if (up == null || east == null)
             {
                 return false;
             }
 
-            float ex = geomagnetic[0], ey = geomagnetic[1], ez = geomagnetic[2];
-            float hx = ey * az - ez * ay;
-            float hy = ez * ax - ex * az;
-            float hz = ex * ay - ey * ax;
-            float normH = (float)Math.Sqrt(hx * hx + hy * hy + hz * hz);
-            if (normH < 0.1f)
-            {
-                return false;
-            }
-
-            float invH = 1.0f / normH;
-            hx *= invH;
-            hy *= invH;
-            hz *= invH;
-            float invA = 1.0f / (float)Math.Sqrt(normsqA);
-            ax *= invA;
-            ay *= invA;
-            az *= invA;
-            float mx = ay * hz - az * hy;
-            float my = az * hx - ax * hz;
-            float mz = ax * hy - ay * hx;
-
-            if (R != null)
-            {
-                SetMatrix(R, hx, hy, hz, mx, my, mz, ax, ay, az);
-            }
-
-            if (I != null)
-            {
-                // The inclination matrix rotates the geomagnetic vector into the world frame.
-                float invE = 1.0f / (float)Math.Sqrt(ex * ex + ey * ey + ez * ez);
-                float c = (ex * mx + ey * my + ez * mz) * invE;
-                float s = (ex * ax + ey * ay + ez * az) * invE;
-                SetMatrix(I, 1, 0, 0, 0, c, s, 0, -s, c);
-            }
-
+            east.CopyTo(R, 0);
+            Cross(up, east).CopyTo(R, 3);
+            up.CopyTo(R, 6);
             return true;
         }
 
-        private static void SetMatrix(float[] m, params float[] rows)
+        private static float[] Cross(float[] a, float[] b)
         {
-            // A 3x3 matrix fills all nine values; a 4x4 one keeps the fourth column and row for the
-            // homogeneous part.
-            int stride = m.Length == 16 ? 4 : 3;
-            Array.Clear(m, 0, m.Length);
-            for (int i = 0; i < 9; i++)
-            {
-                m[i / 3 * stride + i % 3] = rows[i];
-            }
-            if (stride == 4)
-            {
-                m[15] = 1;
-            }
+            return new[] { a[1] * b[2] - a[2] * b[1], a[2] * b[0] - a[0] * b[2], a[0] * b[1] - a[1] * b[0] };
+        }
+
+        private static float[] Normalize(float[] v)
+        {
+            float length = (float)Math.Sqrt(v[0] * v[0] + v[1] * v[1] + v[2] * v[2]);
+            return length < 1 ? null : new[] { v[0] / length, v[1] / length, v[2] / length };
         }
 
         /// <summary>
-        /// Android's formula: azimuth, pitch and roll in radians, from a 3x3 or 4x4 rotation matrix.
+        /// Azimuth, pitch and roll in radians from a 3x3 rotation matrix: the turn about the up
+        /// axis, the tilt of the device's y axis, and the tilt of its x axis.
         /// </summary>
         public static float[] GetOrientation(float[] R, float[] values)
         {
-            int stride = R.Length == 16 ? 4 : 3;
-            values[0] = (float)Math.Atan2(R[1], R[stride + 1]);
-            values[1] = (float)Math.Asin(-R[2 * stride + 1]);
-            values[2] = (float)Math.Atan2(-R[2 * stride], R[2 * stride + 2]);
+            values[0] = (float)Math.Atan2(R[1], R[4]);
+            values[1] = (float)Math.Asin(-R[7]);
+            values[2] = (float)Math.Atan2(-R[6], R[8]);
             return values;
         }
     }

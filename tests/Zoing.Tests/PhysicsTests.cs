@@ -152,7 +152,8 @@ namespace Zoing.Tests
                 Assert.False(diagonal.HasDisappeared);
                 diagonal.Tick();
             }
-            Assert.True(diagonal.HasDisappeared);
+            // Burnt out, it is found again so the board removes it.
+            Assert.True(diagonal.HasDisappeared && diagonal.CanInteract);
         }
 
         [Theory]

@@ -108,11 +108,12 @@ namespace Dalrovo.Zoing.GameUI
         }
 
         /// <summary>
-        /// A burning diagonal no longer turns ships, and another may be drawn in its square.
+        /// A burning diagonal no longer turns ships, and another may be drawn in its square. Once it
+        /// has burnt out it counts again, so the board finds it and removes it.
         /// </summary>
         public bool CanInteract
         {
-            get { return !IsBurning; }
+            get { return !IsBurning || HasDisappeared; }
         }
 
         public bool HasDisappeared

@@ -61,31 +61,26 @@ namespace Dalrovo.Zoing.GameUI
             _clockwise = clockwise;
 
             // Pulse, Rain and Starburst release the poles one by one over EntranceDuration, so
-            // each pole's own move is shorter; the others move all poles together for the whole
-            // duration.
+            // each pole's own move is shorter; the others move all poles together.
             switch (animation) {
                 case EntranceAnimation.None:
-                    EntranceDuration = TimeSpan.Zero;
                     _entranceFrames = 0;
                     break;
                 case EntranceAnimation.Pulse:
                 case EntranceAnimation.Rain:
                 case EntranceAnimation.Starburst:
-                    EntranceDuration = TimeSpan.FromSeconds(1.5);
                     _entranceFrames = 30;
                     break;
                 case EntranceAnimation.Split:
-                    EntranceDuration = TimeSpan.FromSeconds(0.75);
                     _entranceFrames = 45;
                     break;
                 default:
-                    EntranceDuration = TimeSpan.FromSeconds(1.5);
                     _entranceFrames = 90;
                     break;
             }
         }
 
-        public TimeSpan EntranceDuration { get; }
+        public TimeSpan EntranceDuration { get; } = TimeSpan.FromSeconds(1.5);
 
         public bool EntranceComplete
         {

@@ -773,7 +773,7 @@ namespace Dalrovo.Zoing.Screens
 			return new TextString(AddAnimationElement, ResourceProvider.TextureFactory.GetCharacter, new Rectangle(ScreenSizeInBoardUnits / 3, CenterOfScreenInBoardUnits), Constants.ColorFps, GetDownDirection, TextString.RotationMethod.AllText);
 		}
 
-		private Finger CreateFinger()
+		protected Finger CreateFinger()
 		{
 			Size diameter = Size.One * ScreenSizeInBoardUnits.Height * .75f; // (Board coordinates.)
 			Rectangle rect = new Rectangle(diameter, new Point(BoardSize.Width + diameter.Width, BoardSize.Height + diameter.Height));

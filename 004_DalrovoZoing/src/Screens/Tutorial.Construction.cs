@@ -19,13 +19,8 @@ namespace Dalrovo.Zoing.Screens
         {
             TutorialNumber = tutorialNumber;
 
-            // The finger is built as the board builds its own: it waits off the board's bottom
-            // right corner, and the first step brings it in.
-            Size diameter = Size.One * ScreenSizeInBoardUnits.Height * .75f; // (Board coordinates.)
-            _finger = new Finger(AddAnimationElement, ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Finger), ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Collision), GetDownDirection,
-                                 new Rectangle(diameter, new Point(BoardSize.Width + diameter.Width, BoardSize.Height + diameter.Height)));
-            _finger.BeginAnimation(_finger.Bounds.Value.Center, _finger.Bounds.Value.Center, false, 0, null, null);
-            _finger.Tick();
+            // The finger waits off the board's bottom right corner, and the first step brings it in.
+            _finger = CreateFinger();
 
             // A red cross over the middle of the screen, hidden until the player touches the board
             // while the finger is showing the way.
