@@ -4,11 +4,12 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Android.Hardware;
 using Android.Media;
-using Dalrovo.MediaFramework.Device;
+using Dalrovo.MediaFramework;
 using Dalrovo.MediaFramework.Graphics;
 using Dalrovo.Zoing;
 using Dalrovo.Zoing.GameUI;
@@ -75,13 +76,18 @@ namespace Zoing.Tests
             {
                 StartScreen(app);
                 Assert.Equal(1, Turn(app, "_website"));
+                MethodInfo down = typeof(BoardScreen).GetMethod("GetDownDirection", BindingFlags.Instance | BindingFlags.NonPublic);
                 try
                 {
-                    // Held on its side, right edge up: the symbols turn half round.
-                    Sensor.Report(SensorType.Accelerometer, 9.5f, 0f, 2.4f);
-                    Sensor.Report(SensorType.MagneticField, -40f, 0f, -20f);
+                    // Left edge down, right edge down, upside down: the game turns down towards
+                    // the lower edge each time, and upside down the symbols turn half round.
+                    foreach ((float x, float y, Direction expected) in new[] { (9.5f, 0f, Direction.West), (-9.5f, 0f, Direction.East), (0f, -9.5f, Direction.North) })
+                    {
+                        Sensor.Report(SensorType.Accelerometer, x, y, 2.4f);
+                        Sensor.Report(SensorType.MagneticField, -40f, 0f, -20f);
+                        app.WaitFor(() => app.Do(() => (Direction)down.Invoke(Screen(app), null)) == expected, 10);
+                    }
                     app.WaitFor(() => Turn(app, "_website") == -1, 10);
-                    Assert.Equal(Orientation.Portrait, app.Do(() => app.Game.ResourceProvider.CurrentOrientation));
                 }
                 finally
                 {
@@ -90,7 +96,7 @@ namespace Zoing.Tests
                     Sensor.Report(SensorType.MagneticField, 0f, -40f, -20f);
                 }
                 app.WaitFor(() => Turn(app, "_website") == 1, 10);
-                Assert.Equal(Orientation.Landscape, app.Do(() => app.Game.ResourceProvider.CurrentOrientation));
+                Assert.Equal(Direction.South, app.Do(() => (Direction)down.Invoke(Screen(app), null)));
             }
         }
 

@@ -2,9 +2,9 @@ namespace Dalrovo.MediaFramework.Device
 {
     /// <summary>
     /// How the device is held, as the sensors report it. Landscape is the default and means
-    /// upright; Portrait is turned upside down, and LandscapeLeft and LandscapeRight are turned
-    /// onto a side. The two flipped names are the ones the sensor code sets for the sideways
-    /// cases, so they share those values.
+    /// upright; Portrait is turned upside down, LandscapeLeft has its left edge down and
+    /// LandscapeRight its right edge down. The sensor code sets PortraitFlipped for the right
+    /// edge down and LandscapeFlipped for upside down, so they share those values.
     /// </summary>
     public enum Orientation
     {
@@ -14,6 +14,6 @@ namespace Dalrovo.MediaFramework.Device
         LandscapeRight,
 
         PortraitFlipped = LandscapeRight,
-        LandscapeFlipped = LandscapeLeft
+        LandscapeFlipped = Portrait
     }
 }

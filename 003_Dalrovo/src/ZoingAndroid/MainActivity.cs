@@ -172,11 +172,11 @@ namespace Dalrovo.ZoingAndroid
             // such as pitch from 25 to 50, act as hysteresis.
             if (pitch > -25 && pitch < 25)
             {
-                // A roll near -90 while the device is held level in pitch counts as portrait. A
-                // roll near +90 counts as flipped.
+                // A roll near -90 while the device is held level in pitch means the left edge is
+                // down. A roll near +90 means the right edge is down.
                 if (roll > -140 && roll < -40)
                 {
-                    _orientation = Orientation.Portrait;
+                    _orientation = Orientation.LandscapeLeft;
                 }
                 else if (roll > 40 && roll < 140)
                 {
