@@ -137,6 +137,13 @@ namespace Zoing.Tests
             Assert.Same(latest, data.LatestFps);
             Assert.Equal(11, data.Frames);
 
+            // A second Clear, for the next screen, counts its frames and its checkpoints from zero again.
+            data.Clear();
+            Thread.Sleep(5);
+            data.IncrementFrames(2);
+            Assert.Equal(2, data.Frames);
+            Assert.True(data.LowestFps > 0);
+
             // A long interval gives no checkpoint, and without collection nothing is kept.
             var slow = new PerformanceData(TimeSpan.FromHours(1), 5, true);
             slow.Clear();

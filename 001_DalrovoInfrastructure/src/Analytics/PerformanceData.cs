@@ -28,8 +28,8 @@ namespace Dalrovo.Infrastructure.Analytics
 
 		/// <summary>
 		/// Must be called before tracking starts, because the constructor leaves the timer stopped
-		/// and the lowest/highest values at zero. Frames and the previous frame count are not
-		/// reset, so counts carry over across calls.
+		/// and the lowest/highest values at zero. Frames start again from zero, so each screen
+		/// counts only its own.
 		/// </summary>
 		public void Clear()
 		{
@@ -38,6 +38,8 @@ namespace Dalrovo.Infrastructure.Analytics
 			_timer.Start();
 			_previousIncrement = TimeSpan.Zero;
 			_previousCheckpoint = TimeSpan.Zero;
+			_previousFramesRendered = 0;
+			this.Frames = 0;
 			this.LowestFps = double.MaxValue;
 			this.HighestFps = double.MinValue;
 		}
