@@ -1,6 +1,5 @@
 namespace Dalrovo.Zoing.Screens
 {
-    using Dalrovo.Infrastructure.Platform;
     using Dalrovo.MediaFramework.Graphics;
     using Dalrovo.MediaFramework.Sound;
     using Dalrovo.Zoing.GameUI;
