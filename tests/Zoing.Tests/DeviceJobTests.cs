@@ -76,7 +76,8 @@ namespace Zoing.Tests
             {
                 StartScreen(app);
                 Assert.Equal(1, Turn(app, "_website"));
-                MethodInfo down = typeof(BoardScreen).GetMethod("GetDownDirection", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo getDown = typeof(BoardScreen).GetMethod("GetDownDirection", BindingFlags.Instance | BindingFlags.NonPublic);
+                Direction Down() => app.Do(() => (Direction)getDown.Invoke(Screen(app), null));
                 try
                 {
                     // Left edge down, right edge down, upside down: the game turns down towards
@@ -85,7 +86,7 @@ namespace Zoing.Tests
                     {
                         Sensor.Report(SensorType.Accelerometer, x, y, 2.4f);
                         Sensor.Report(SensorType.MagneticField, -40f, 0f, -20f);
-                        app.WaitFor(() => app.Do(() => (Direction)down.Invoke(Screen(app), null)) == expected, 10);
+                        app.WaitFor(() => Down() == expected, 10);
                     }
                     app.WaitFor(() => Turn(app, "_website") == -1, 10);
                 }
@@ -96,7 +97,7 @@ namespace Zoing.Tests
                     Sensor.Report(SensorType.MagneticField, 0f, -40f, -20f);
                 }
                 app.WaitFor(() => Turn(app, "_website") == 1, 10);
-                Assert.Equal(Direction.South, app.Do(() => (Direction)down.Invoke(Screen(app), null)));
+                Assert.Equal(Direction.South, Down());
             }
         }
 
