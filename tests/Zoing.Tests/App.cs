@@ -24,6 +24,7 @@ namespace Zoing.Tests
     {
         private readonly TextWriter _console = Console.Out;
         private readonly StringWriter _log = new StringWriter();
+        private readonly TextWriter _synchronizedLog;
         private Thread _thread;
 
         public App(string home = null)
@@ -32,12 +33,14 @@ namespace Zoing.Tests
             Environment.SetEnvironmentVariable("HOME", Home);
             Context.AssetsFolder = Path.Combine(AppContext.BaseDirectory, "Assets");
             Context.FilesFolder = Path.Combine(Home, ".local", "share", "Zoing");
-            Console.SetOut(TextWriter.Synchronized(_log));
+            _synchronizedLog = TextWriter.Synchronized(_log);
+            Console.SetOut(_synchronizedLog);
         }
 
         public string Home { get; }
 
-        public string Log => _log.ToString();
+        /// <summary>The console so far, read under the lock the app's writes take, so a write cannot change it mid-read.</summary>
+        public string Log { get { lock (_synchronizedLog) return _log.ToString(); } }
 
         /// <summary>The newest MainActivity: it registers itself with the sensors when created.</summary>
         public MainActivity Activity => Sensor.Get(SensorType.Accelerometer).Listeners.OfType<MainActivity>().LastOrDefault();
