@@ -43,9 +43,12 @@ namespace Zoing.Tests
             app.Touch(center.X, center.Y);
         }
 
-        /// <summary>The cosine of a widget's turn: 1 upright, -1 upside down.</summary>
-        private static double Turn(App app, string widget) =>
-            app.Do(() => Math.Round(Math.Cos(((Dalrovo.MediaFramework.AnimatedValue<float>)App.Field(App.Field(Screen(app), widget), "<Rotation>k__BackingField")).Value), 3));
+        /// <summary>The cosine and sine of a widget's turn: (1, 0) upright, (0, 1) a quarter turn clockwise.</summary>
+        private static (double, double) Turn(App app, string widget) => app.Do(() =>
+        {
+            float angle = ((Dalrovo.MediaFramework.AnimatedValue<float>)App.Field(App.Field(Screen(app), widget), "<Rotation>k__BackingField")).Value;
+            return (Math.Round(Math.Cos(angle), 3), Math.Round(Math.Sin(angle), 3));
+        });
 
         [Fact]
         public void Analytics_LogsExceptionsScreensSkinsCompletionsAndWebsite()
@@ -75,29 +78,43 @@ namespace Zoing.Tests
             using (App app = new App().Start())
             {
                 StartScreen(app);
-                Assert.Equal(1, Turn(app, "_website"));
+                Assert.Equal((1, 0), Turn(app, "_website"));
                 MethodInfo getDown = typeof(BoardScreen).GetMethod("GetDownDirection", BindingFlags.Instance | BindingFlags.NonPublic);
                 Direction Down() => app.Do(() => (Direction)getDown.Invoke(Screen(app), null));
+                void Hold(float x, float y)
+                {
+                    Sensor.Report(SensorType.Accelerometer, x, y, 2.4f);
+                    Sensor.Report(SensorType.MagneticField, y > 0 ? 0f : -40f, y > 0 ? -40f : 0f, -20f);
+                }
                 try
                 {
                     // Left edge down, right edge down, upside down: the game turns down towards
-                    // the lower edge each time, and upside down the symbols turn half round.
-                    foreach ((float x, float y, Direction expected) in new[] { (9.5f, 0f, Direction.West), (-9.5f, 0f, Direction.East), (0f, -9.5f, Direction.North) })
+                    // the lower edge each time, and the symbols' tops towards the holder's top.
+                    foreach ((float x, float y, Direction expected, (double, double) turn) in new[]
+                        { (9.5f, 0f, Direction.West, (0d, 1d)), (-9.5f, 0f, Direction.East, (0d, -1d)), (0f, -9.5f, Direction.North, (-1d, 0d)) })
                     {
-                        Sensor.Report(SensorType.Accelerometer, x, y, 2.4f);
-                        Sensor.Report(SensorType.MagneticField, -40f, 0f, -20f);
-                        app.WaitFor(() => Down() == expected, 10);
+                        Hold(x, y);
+                        app.WaitFor(() => Down() == expected && Turn(app, "_website") == turn, 10);
                     }
-                    app.WaitFor(() => Turn(app, "_website") == -1, 10);
+                    Hold(0f, 9.5f);
+                    app.WaitFor(() => Turn(app, "_website") == (1, 0), 10);
+                    Assert.Equal(Direction.South, Down());
+
+                    // On a board held right edge down, the level number "1/7" reads from West,
+                    // the holder's top, down.
+                    PlayJobTests.TapLevel(app, StartScreen(app), 1);
+                    app.WaitFor(() => app.Do(() => Screen(app) is Board));
+                    Hold(-9.5f, 0f);
+                    Dictionary<Point, AnimatedValue<Point>> glyphs = app.Do(() => (Dictionary<Point, AnimatedValue<Point>>)App.Field(App.Field(Screen(app), "_levelNumberString"), "_characterPositions"));
+                    app.WaitFor(() => Down() == Direction.East, 10);
+                    app.Frames(2);
+                    Assert.True(app.Do(() => glyphs[new Point(0, 0)].TargetValue.X < glyphs[new Point(2, 0)].TargetValue.X), "\"1\" is West of \"7\"");
                 }
                 finally
                 {
                     // Upright again, as the Launcher reports it, for the tests that follow.
-                    Sensor.Report(SensorType.Accelerometer, 0f, 9.5f, 2.4f);
-                    Sensor.Report(SensorType.MagneticField, 0f, -40f, -20f);
+                    Hold(0f, 9.5f);
                 }
-                app.WaitFor(() => Turn(app, "_website") == 1, 10);
-                Assert.Equal(Direction.South, Down());
             }
         }
 

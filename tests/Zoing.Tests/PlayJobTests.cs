@@ -276,7 +276,7 @@ namespace Zoing.Tests
             ((IEnumerable<object>)App.Field(App.Field(start, "_levelSelector"), "_visibleRows")).First(r => ((Level)App.Field(r, "Level")).Number == number);
 
         /// <summary>Taps the carousel row of the given level where the start screen shows it.</summary>
-        private static void TapLevel(App app, StartScreen start, int number) =>
+        internal static void TapLevel(App app, StartScreen start, int number) =>
             Tap(app, start, app.Do(() => ((Rectangle)App.Field(Row(start, number), "Bounds")).Center));
     }
 }

@@ -78,9 +78,9 @@ namespace Dalrovo.Zoing.UI
                     case Direction.Up:
                         return (float)Math.PI;
                     case Direction.Left:
-                        return (float)Math.PI * 1.5f;
-                    case Direction.Right:
                         return (float)Math.PI/2;
+                    case Direction.Right:
+                        return (float)Math.PI * 1.5f;
                     default:
                         return 0;
                 }

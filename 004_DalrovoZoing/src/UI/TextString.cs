@@ -143,10 +143,10 @@ namespace Dalrovo.Zoing.UI
                         glyphReferencePoint = new Point(xAdjusted, yAdjusted).RotateAround(Bounds.Value.Center, Rotation.Value);
                     }
 // ReSharper disable once ConvertIfStatementToConditionalTernaryExpression
-                    else if ((GetDownDirection() == Direction.Left) || (GetDownDirection() == Direction.Right))
+                    else if (GetDownDirection() == Direction.Left)
                     {
-                        // When turned sideways without rotating, the text is mirrored about the
-                        // centre in X so it reads in the right order.
+                        // With the left edge down the holder's top is East, so the letters are
+                        // mirrored about the centre in X to read in the right order from there.
                         glyphReferencePoint = new Point(Bounds.Value.Center.X + (Bounds.Value.Center.X - xAdjusted), yAdjusted);
                     }
                     else
