@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Dalrovo.Infrastructure.IO;
+using Dalrovo.MediaFramework;
 using Dalrovo.MediaFramework.Audio;
 using Dalrovo.MediaFramework.Device;
 using Dalrovo.MediaFramework.Graphics;
@@ -135,6 +137,36 @@ namespace Zoing.Tests
                 Assert.True(shared.Height > 960, "the banner is joined to the screenshot");
                 Assert.False(app.Do(() => app.Activity.BaseContext.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri,
                     new[] { "_id" }, "title = ?", new[] { "Zoing Level" }, null).MoveToFirst()), "the picture is removed after the share");
+            }
+        }
+
+        [Fact]
+        public void ShareBanner_StandsAboveTheHoldersTopHoweverThePhoneIsHeld()
+        {
+            using (App app = StartScreenReady())
+            {
+                PlayJobTests.TapLevel(app, app.Do(() => (StartScreen)Screen(app)), 1);
+                app.WaitFor(() => app.Do(() => Screen(app) is Board));
+                Board board = app.Do(() => (Board)Screen(app));
+                MethodInfo addBanner = typeof(Board).GetMethod("AddBanner", BindingFlags.Instance | BindingFlags.NonPublic);
+
+                // A 4x6 screenshot of 5s, with a 7 (at x + 4y) on the edge opposite to down: the
+                // holder's top.
+                foreach ((Direction down, int marked) in new[] { (Direction.Down, 1), (Direction.Up, 21), (Direction.Left, 7), (Direction.Right, 4) })
+                {
+                    int[] pixels = Enumerable.Repeat(5, 24).ToArray();
+                    pixels[marked] = 7;
+                    Image screenshot = new Image(4, 6);
+                    Marshal.Copy(pixels, 0, screenshot.Buffer, 24);
+
+                    Image shared = (Image)addBanner.Invoke(board, new object[] { screenshot, down });
+                    int bannerRows = shared.Height - (down == Direction.Up || down == Direction.Down ? 6 : 4);
+                    pixels = new int[shared.Width * shared.Height];
+                    Marshal.Copy(shared.Buffer, pixels, 0, pixels.Length);
+                    Assert.True(bannerRows > 0);
+                    Assert.DoesNotContain(pixels.Take(bannerRows * shared.Width), p => p == 5 || p == 7);
+                    Assert.Equal(bannerRows, Array.IndexOf(pixels, 7) / shared.Width);
+                }
             }
         }
 

@@ -418,11 +418,11 @@ namespace Dalrovo.Zoing.GameUI
             switch (down)
             {
                 case Direction.Left:
-                    return image.Join(banner.Rotate(Rotation.Rotation270), down.Opposite()).Rotate(Rotation.Rotation90);
+                    return image.Join(banner.Rotate(Rotation.Rotation90), down.Opposite()).Rotate(Rotation.Rotation270);
                 case Direction.Up:
                     return image.Join(banner.Rotate(Rotation.Rotation180), down.Opposite()).Rotate(Rotation.Rotation180);
                 case Direction.Right:
-                    return image.Join(banner.Rotate(Rotation.Rotation90), down.Opposite()).Rotate(Rotation.Rotation270);
+                    return image.Join(banner.Rotate(Rotation.Rotation270), down.Opposite()).Rotate(Rotation.Rotation90);
                 default:
                     return image.Join(banner, down.Opposite());
             }
