@@ -104,7 +104,23 @@ namespace Zoing.Tests
                 Assert.Equal("1,6", Pixels(scaled));
                 // Enlarging repeats each source pixel over the pixels it covers.
                 Assert.Equal("1,1,3,3", Pixels(Create(2, 1, 1, 3).Scale(4, 1)));
+                // Each channel of a packed colour is averaged apart: 0x0000FF and 0x000100 give 0x00007F.
+                Assert.Equal("127", Pixels(Create(2, 1, 0xFF, 0x100).Scale(1, 1)));
             }
+        }
+
+        [Fact]
+        public void GeometryResultsMatchTheirSidesAndAnAnchorTurnIsAppliedOnce()
+        {
+            Assert.Equal(2f, (new Size(4, 3) - new Size(2, 2)).WidthToHeightRatio);
+
+            var square = new MutableQuadrangle(new Point(0, 0), new Point(2, 0), new Point(2, 2), new Point(0, 2));
+            square.RotateAround(Point.Zero, (float)(Math.PI / 2));
+            var turned = square.Center;
+            // A flip about its own centre leaves the centre where the turn put it.
+            square.FlipHorizontally();
+            Assert.Equal(turned.X, square.Center.X, 4);
+            Assert.Equal(turned.Y, square.Center.Y, 4);
         }
 
         [Theory]

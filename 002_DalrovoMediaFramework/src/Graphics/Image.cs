@@ -165,7 +165,12 @@ namespace Dalrovo.MediaFramework.Graphics
                   }
                }
 
-               texture._bufferPointer[x + y*width] = (UInt32) values.Average();
+               // Each 8-bit channel of the packed colour is averaged on its own, so no carry
+               // spills into the next channel.
+               UInt32 pixel = 0;
+               for (var shift = 0; shift < 32; shift += 8)
+                  pixel |= (UInt32) values.Average(value => ((UInt32) value >> shift) & 0xFF) << shift;
+               texture._bufferPointer[x + y*width] = pixel;
             }
          }
 

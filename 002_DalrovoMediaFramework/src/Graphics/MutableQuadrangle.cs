@@ -270,11 +270,9 @@ namespace Dalrovo.MediaFramework.Graphics
                 pt4 = pt4.RotateAround(_rotateAroundAnchor, _rotateAroundRadians);
             }
 
-            // Updates _newCenter to the centre actually reached. With no MoveTo before the next
-            // recomputation, that becomes the move target, so a rotation about an anchor is
-            // applied again from that point.
-            _newCenter = CalculateCenter(pt1, pt2, pt3, pt4);
-            _cachedCenter = _newCenter;
+            // Caches the centre actually reached; _newCenter stays the move target, so the next
+            // recomputation starts again from it and a rotation about an anchor is applied once.
+            _cachedCenter = CalculateCenter(pt1, pt2, pt3, pt4);
             base.Point1 = pt1;
             base.Point2 = pt2;
             base.Point3 = pt3;

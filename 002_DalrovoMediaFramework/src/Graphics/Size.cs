@@ -26,12 +26,13 @@ namespace Dalrovo.MediaFramework.Graphics
 
       /// <summary>
       /// The struct arrives as a copy, so changing left affects only the returned value, never the
-      /// caller's operand.
+      /// caller's operand. The sides change apart, so the ratio is worked out again.
       /// </summary>
       public static Size operator -(Size left, Size right)
       {
          left.Width -= right.Width;
          left.Height -= right.Height;
+         left.WidthToHeightRatio = left.Width / left.Height;
          return left;
       }
 
