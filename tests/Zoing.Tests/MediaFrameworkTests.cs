@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Dalrovo.MediaFramework;
 using Dalrovo.MediaFramework.Graphics;
+using Dalrovo.Zoing.MediaTools;
 using Xunit;
 
 namespace Zoing.Tests
@@ -121,6 +122,28 @@ namespace Zoing.Tests
             square.FlipHorizontally();
             Assert.Equal(turned.X, square.Center.X, 4);
             Assert.Equal(turned.Y, square.Center.Y, 4);
+        }
+
+        [Fact]
+        public void GraphicElementsTurnOneStepForEachSpeedsWorthOfFrames()
+        {
+            AnimationElement Element() => new AnimationElement(null, new MutableQuadrangle(new Point(-1, -1), new Point(1, -1), new Point(1, 1), new Point(-1, 1)),
+                                                               AnimationElement.RotationMethod.Constant, 0.5, Color.One);
+            AnimationElement single = Element(), inSequence = Element();
+            IGraphicElement[] elements = { new GraphicElement(single, 4), new GraphicElementSequence(new[] { inSequence, Element() }, AnimationSequenceType.None, 1, AnimationElement.RotationMethod.Constant, 4) };
+            // Four renders of one frame each at speed 4 make one step of 0.5 radians.
+            for (var render = 0; render < 4; render++)
+                foreach (var element in elements)
+                {
+                    element.Animate(1);
+                    element.Render(_ => { });
+                }
+            var expected = new Point(-1, -1).RotateAround(Point.Zero, 0.5f);
+            foreach (var element in new[] { single, inSequence })
+            {
+                Assert.Equal(expected.X, element.Graphic.DisplayArea.Point1.X, 4);
+                Assert.Equal(expected.Y, element.Graphic.DisplayArea.Point1.Y, 4);
+            }
         }
 
         [Theory]

@@ -57,7 +57,7 @@ namespace Dalrovo.Zoing.MediaTools {
         }
 
         public void Animate(int frames) {
-            // Frames only add up here; they are applied and reset on the next Render.
+            // Frames only add up here; the next Render applies those that make whole steps.
             this._frameCount += frames;
         }
 
@@ -66,10 +66,10 @@ namespace Dalrovo.Zoing.MediaTools {
                 throw new ArgumentNullException("renderer");
             }
 
-            // Passes at least one frame, so random rotations change on every render. With speed 4
-            // and 9 waiting frames, 1 + 9 / 4 = 3.
-            this._animationElement.DoRotation(1 + this._frameCount / this._animationSpeed);
-            this._frameCount = 0;
+            // Passes one step for each speed's worth of waiting frames and keeps the rest for the
+            // next render. With speed 4 and 9 waiting frames, 9 / 4 = 2 steps and 1 frame waits.
+            this._animationElement.DoRotation(this._frameCount / this._animationSpeed);
+            this._frameCount %= this._animationSpeed;
             renderer(this._animationElement);
         }
 

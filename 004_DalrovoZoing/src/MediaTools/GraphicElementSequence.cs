@@ -130,9 +130,9 @@ namespace Dalrovo.Zoing.MediaTools {
             }
 
             foreach(var element in this._elementsToRender) {
-                // Integer division means moving on by fewer frames than the speed passes zero, and
-                // DoRotation then does nothing.
-                element.DoRotation(frames / this._animationSpeed);
+                // A step passes each time the running total reaches another multiple of the speed,
+                // so frames left over from one render count towards the next.
+                element.DoRotation(this._frameCount / this._animationSpeed - (this._frameCount - frames) / this._animationSpeed);
                 renderer(element);
             }
         }
