@@ -52,8 +52,7 @@ namespace Dalrovo.Zoing
             _levelFilter = LevelFilter.All;
             ExperimentManager = new ExperimentManager(new Experiment[0]);
 
-            // Any failure while reading the file leaves the remaining fields at their defaults,
-            // including fields not yet read.
+            // A file that cannot be read leaves every field at its default.
             try
             {
                 // Load settings from file, if present
@@ -61,13 +60,15 @@ namespace Dalrovo.Zoing
                 if (fileManager.FileExists(path))
                 {
                     XDocument doc = XDocument.Load(path);
-                    // Each element is optional; a missing element keeps the default set above.
-                    doc.Root.Element("Id").Do(element => UniqueId = element.Value);
-                    doc.Root.Element("Mute").Do(element => _mute = bool.Parse(element.Value));
-                    doc.Root.Element("Skin").Do(element => _skin = element.Value);
-                    doc.Root.Element("Player").Do(element => _levelNumber = element.AsInt32("Level"));
-                    doc.Root.Element("LevelFilter").Do(element => _levelFilter = (LevelFilter)Enum.Parse(typeof(LevelFilter), element.Value));
-                    doc.Root.Element("CloudSettings").Do(
+                    // Each element is optional; a missing element, or one whose value cannot be
+                    // read, keeps the default set above without losing the elements after it.
+                    Action<string, Action<XElement>> read = (name, action) => { try { doc.Root.Element(name).Do(action); } catch { } };
+                    read("Id", element => UniqueId = element.Value);
+                    read("Mute", element => _mute = bool.Parse(element.Value));
+                    read("Skin", element => _skin = element.Value);
+                    read("Player", element => _levelNumber = element.AsInt32("Level"));
+                    read("LevelFilter", element => _levelFilter = (LevelFilter)Enum.Parse(typeof(LevelFilter), element.Value));
+                    read("CloudSettings",
                         element =>
                         {
                             // The stored cloud block is kept whole so Save writes it back

@@ -221,6 +221,30 @@ namespace Zoing.Tests
             Assert.True(fire2.HasDisappeared);
         }
 
+        [Fact]
+        public void WallGrowsToFullSizeWhenTheTicksJumpPastItsLastFrame()
+        {
+            AnimationElement drawn = null;
+            var wall = new Wall(element => drawn = element, Graphic(), Point.Zero, false, false);
+            for (var render = 0; render < 15; render++)
+            {
+                for (var tick = 0; tick < 4; tick++)
+                    wall.Tick();
+                wall.Render();
+            }
+            Assert.Equal(1, drawn.Graphic.DisplayArea.Height, 3);
+        }
+
+        [Fact]
+        public void SkinPreviewFadesItsBackgroundWithTheRest()
+        {
+            var drawn = new System.Collections.Generic.List<AnimationElement>();
+            var preview = new Dalrovo.Zoing.UI.SkinPreview(drawn.Add, _ => Graphic(), new Rectangle(Size.One, Point.Zero), () => Direction.Down);
+            preview.Alpha.SetValue(0.5f);
+            preview.Render();
+            Assert.All(drawn, element => Assert.Equal(0.5f, element.Graphic.ColorAdjustment.Alpha, 3));
+        }
+
         private static void Meet(Ship ship, Ship other)
         {
             ship.ResolveCollision(new ShipToShipCollision(ship, other, false, 0.4), new[] { ship, other });

@@ -34,6 +34,10 @@ namespace Zoing.Tests
                 WaitFor<Board>(app, b => b == board && b.State == ScreenState.Main && (bool)App.Field(b, "CountdownInProgress"));
                 string fullTime = app.Do(() => ScoreText(board));
                 Assert.Equal(0, app.Do(() => board.FramesElapsed));
+                // A drag during the countdown draws nothing.
+                Drag(app, board, new Point(4, 2), new Point(5, 1));
+                app.Frames(2);
+                Assert.True(app.Do(() => (bool)App.Field(board, "CountdownInProgress") && Mirror(board, 4, 1) == null));
                 WaitFor<Board>(app, b => b == board && !(bool)App.Field(b, "CountdownInProgress"));
 
                 // "\" over square (0,4) turns the southbound hero east, into the ice ship.
@@ -60,6 +64,11 @@ namespace Zoing.Tests
 
                 Assert.True(app.Do(() => board.FramesElapsed) > 150);
                 Assert.NotEqual(fullTime, app.Do(() => ScoreText(board)));
+
+                // Gate 4500 leaves 6300 frames, 105 seconds: the whole minutes show, not rounded up.
+                Level four = board.Level;
+                Level slow = new Level(() => { }, new LevelInfo(four.Width, four.Height, four.Walls, four.Goals, four.Ships, four.Diagonals, 4500, 0, s => s), 0, 4);
+                Assert.Equal("1:45.0", app.Do(() => ScoreText(new Board(app.Game.ResourceProvider, slow, 0.05f, 7, true, false))));
             }
         }
 
@@ -79,6 +88,12 @@ namespace Zoing.Tests
                 Assert.Equal(gate, app.Do(() => ((TextString)App.Field(summary, "_bestScoreString")).Text));
                 Assert.Equal(Status.ThreeStars, app.Do(() => ((Stars)App.Field(summary, "_stars")).Status));
                 Assert.Equal(frames, Scores(app)[LevelId(app, 1)]);
+
+                // While the screenshot is still being made, a touch outside the buttons does nothing.
+                Assert.Equal(GameCompletionAction.None, app.Do(() => new ScoreSummary(board.AddAnimationElement, () => Direction.Down,
+                    app.Game.ResourceProvider.TextureFactory, summary.Bounds.Value, (TextString)App.Field(summary, "_scoreString"), frames, 420,
+                    (Stars)App.Field(summary, "_stars"), false, new System.Threading.Tasks.TaskCompletionSource<Image>().Task, () => { })
+                    .DetermineContinueAction(new Point(-1, -1), new Point(-1, -1))));
 
                 TapWidget(app, board, summary, "_quit");
                 StartScreen start = Carousel(app);

@@ -59,13 +59,13 @@ namespace Zoing.Tests
             // Without any skin there is no default.
             Assert.Throws<InvalidOperationException>(() => new Settings(scratch.CreateFileManager(), new string[0], null, null, (url, callback) => { }));
 
-            // A bad value stops the load there: earlier fields are kept, later ones default,
+            // A bad value keeps only its own default: the fields before and after it are kept,
             // and the file is written again whole.
             File.WriteAllText(scratch.PathOf("Settings.xml"), "<Settings><Id>kept</Id><Mute>yes</Mute><Skin>Plain</Skin></Settings>");
             var partly = Create(scratch);
             Assert.Equal("kept", partly.UniqueId);
             Assert.False(partly.Mute);
-            Assert.Equal("Neon", partly.Skin);
+            Assert.Equal("Plain", partly.Skin);
 
             File.WriteAllText(scratch.PathOf("Settings.xml"), "not xml");
             Assert.Equal(LevelFilter.All, Create(scratch).LevelFilter);

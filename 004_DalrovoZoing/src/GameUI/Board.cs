@@ -233,7 +233,7 @@ namespace Dalrovo.Zoing.GameUI
                 TimeSpan scoreTimeSpan = TimeSpan.FromSeconds(framesLeft / 60.0);
                 _scoreString.Text = scoreTimeSpan.TotalMinutes < 1
                     ? string.Format("{0:0}.{1:0}", scoreTimeSpan.Seconds, scoreTimeSpan.Milliseconds / 100)
-                    : string.Format("{0:0}:{1:00}.{2:0}", scoreTimeSpan.TotalMinutes, scoreTimeSpan.Seconds, scoreTimeSpan.Milliseconds / 100);
+                    : string.Format("{0:0}:{1:00}.{2:0}", Math.Floor(scoreTimeSpan.TotalMinutes), scoreTimeSpan.Seconds, scoreTimeSpan.Milliseconds / 100);
 
                 // current is the fraction of the required time used, capped at 1. Below 0.5 the
                 // text is green; from 0.5 to 0.75 red rises to full; from 0.75 to 1 green falls to
@@ -479,9 +479,9 @@ namespace Dalrovo.Zoing.GameUI
 
             base.HandleBoardTouch(start, finish, finished);
 
-            // Diagonals can be drawn once the countdown is over. The FramesElapsed == 0 test also
-            // lets a restored game with no countdown take input.
-            if (State == ScreenState.Main && !_paused && (FramesElapsed == 0 || !CountdownInProgress))
+            // Diagonals can be drawn once the countdown is over. A restored game has no countdown,
+            // so it takes input at once.
+            if (State == ScreenState.Main && !_paused && !CountdownInProgress)
             {
                 HandleDiagonalTouch(start, finish, finished);
             }
@@ -703,7 +703,7 @@ namespace Dalrovo.Zoing.GameUI
                 {
                     diagonalForRemoval.Remove();
                     Diagonals.Remove(diagonalForRemoval.Position);
-                    _playActions.Add(new DiagonalRemoval(FramesElapsed, position));
+                    _playActions.Add(new DiagonalRemoval(FramesElapsed, diagonalForRemoval.Position));
                 }
             }
             // When the drag is too short, or a diagonal with the same orientation is already

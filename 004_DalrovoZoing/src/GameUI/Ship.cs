@@ -207,7 +207,7 @@ namespace Dalrovo.Zoing.GameUI
 								(GetFraction(other.GridY) > 0.5d + _TangentialCollisionThreshold && other.Direction == Direction.North))) ) {
 								other.Direction = other.Direction.Opposite();
 							}
-							ResolveShipCollisionEffect(other, newPosition);
+							ResolveShipCollisionEffect(other, (Position + other.Position) * 0.5f);
 						}
 						// Others is enumerated a second time here, so it must yield the same items
 						// each time.

@@ -44,9 +44,9 @@ namespace Dalrovo.Zoing.GameUI
         
         public override void Render()
         {
-            // After passing 45 the growth stops. Because the frame counter jumps by the tick
-            // count, the last scaled frame can be short of full size, and the clamp below keeps
-            // any value from exceeding 1.
+            // After passing 45 the growth stops. The frame counter jumps by the tick count but
+            // stops at 45 on its way past, so the last scaled frame is full size, and the clamp
+            // below keeps any value from exceeding 1.
             if (_appearanceFrame <= 45.0) {
                 var num = _appearanceFrame / 45f;
 
@@ -62,7 +62,7 @@ namespace Dalrovo.Zoing.GameUI
 
                 // The counter advances by elapsed ticks rather than by one, so the growth time
                 // does not depend on the frame rate.
-                _appearanceFrame += TicksSinceLastRender;
+                _appearanceFrame = _appearanceFrame < 45 ? Math.Min(45, _appearanceFrame + TicksSinceLastRender) : _appearanceFrame + TicksSinceLastRender;
             }
 
             _graphic.Animate(TicksSinceLastRender);

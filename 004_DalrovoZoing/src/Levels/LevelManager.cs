@@ -31,14 +31,14 @@ namespace Dalrovo.Zoing.Levels {
             // run here and ReloadLevels would find them null.
             if(Constants.HasMode(RunModes.TestLevels)) {
                 this._levels = new List<Level>();
-                var count = 0;
+                var count = 1;
                 for(var j = 0; j < 4; ++j) {
                     for(var i = 0; i < 4; ++i) {
                         // Builds sixteen grids from 6x10 up to 12x16 in steps of two, e.g. j=1,
                         // i=2 gives 8x14.
                         var testLevel = GetTestLevel(6 + j * 2, 10 + i * 2);
-                        // The gate value is passed where loaded levels pass a saved score, and
-                        // numbering starts at 0 here but at 1 in LoadLevels.
+                        // The gate value is passed where loaded levels pass a saved score;
+                        // numbering starts at 1, as in LoadLevels.
                         this._levels.Add(new Level(SaveScores, testLevel, testLevel.Gate, count));
                         ++count;
                     }

@@ -262,14 +262,14 @@ namespace Dalrovo.Zoing.Screens
                     var action = tutorial.CompletionAction;
 
                     // After the final tutorial, any action other than Replay means Quit.
-                    if ((action != GameCompletionAction.Replay) && (tutorial.TutorialNumber == Tutorial.TutorialCount))
+                    if ((action != GameCompletionAction.Replay) && (tutorial.TutorialNumber == Tutorial.TutorialCount - 1))
                     {
                         action = GameCompletionAction.Quit;
                     }
 
-                    // Switches on the unmodified action, so after the final tutorial NextLevel
-                    // still builds a tutorial one past TutorialCount.
-                    switch (tutorial.CompletionAction)
+                    // Switches on the adjusted action, so after the final tutorial NextLevel
+                    // returns to the start screen.
+                    switch (action)
                     {
                         case GameCompletionAction.None:
                         case GameCompletionAction.Quit:

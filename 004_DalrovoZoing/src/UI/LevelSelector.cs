@@ -327,9 +327,10 @@ namespace Dalrovo.Zoing.UI
             // Rows for levels that pass the new filter are kept so their previews are reused.
             this._visibleRows = new LinkedList<LevelRow>(this._visibleRows.Where(c => this._filteredLevels.Contains(c.Level)));
 
-            this._scrolledRows = 0;
+            this._scrolledRows = this._filteredLevels.Count - 1;
             // The scroll position is set to the starting level's index, or to the last level
-            // before it when the level was filtered out. Index 0 is skipped, so it stays 0 there.
+            // before it when the level was filtered out; it stays at the last index when every
+            // level is before it. Index 0 is skipped, so a start there gives 0 through index 1.
             for (var i = 1; i < this._filteredLevels.Count; i++)
             {
                 if (this._filteredLevels[i] == this._startingTopLevel)

@@ -135,6 +135,9 @@ namespace Dalrovo.Zoing.UI
                 {
                     if (_screenshot == null && _screenshotProvider.IsCompleted)
                     {
+                        // Worked out again, as the down direction may have changed since the panel
+                        // was built.
+                        wb = CalculateWidgetBounds();
                         _screenshot = new Symbol(
                                 Renderer,
                                 textureFactory.GetGraphicElement(_screenshotProvider.Result),
@@ -407,7 +410,7 @@ namespace Dalrovo.Zoing.UI
             }
 
             // ReSharper disable once InvertIf
-            if (_screenshot.TouchIsWithinBounds(start, finish) || _share.TouchIsWithinBounds(start, finish))
+            if (_screenshot != null && (_screenshot.TouchIsWithinBounds(start, finish) || _share.TouchIsWithinBounds(start, finish)))
             {
                 _sharer();
             }

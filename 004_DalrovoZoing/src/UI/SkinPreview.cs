@@ -87,7 +87,7 @@ namespace Dalrovo.Zoing.UI
         {
             Color c = new Color(1f, 1f, 1f, Alpha.Value);
 
-            _background.AdjustColor(Constants.ColorAreaBackground);
+            _background.AdjustColor(Constants.ColorAreaBackground * c);
             _background.ScaleBy(Swell);
             _background.Animate(TicksSinceLastRender);
 
