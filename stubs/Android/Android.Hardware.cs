@@ -82,6 +82,14 @@ namespace Android.Hardware
             return true;
         }
 
+        public void UnregisterListener(ISensorEventListener listener)
+        {
+            foreach (SensorType type in Enum.GetValues<SensorType>())
+            {
+                Sensor.Get(type).Listeners.Remove(listener);
+            }
+        }
+
         /// <summary>
         /// The rows of R are the device's east, north and up axes: up is the gravity, east is
         /// square to both the magnetic field and up, and north completes the two. Fails when the

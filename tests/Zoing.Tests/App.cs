@@ -42,7 +42,7 @@ namespace Zoing.Tests
         /// <summary>The console so far, read under the lock the app's writes take, so a write cannot change it mid-read.</summary>
         public string Log { get { lock (_synchronizedLog) return _log.ToString(); } }
 
-        /// <summary>The newest MainActivity: it registers itself with the sensors when created.</summary>
+        /// <summary>The resumed MainActivity: it listens to the sensors from its resume until its pause.</summary>
         public MainActivity Activity => Sensor.Get(SensorType.Accelerometer).Listeners.OfType<MainActivity>().LastOrDefault();
 
         public GLView View => (GLView)Field(Activity, "_view");

@@ -167,7 +167,8 @@ namespace Zoing.Tests
                 TapLevel(app, Carousel(app), 1);
                 Board board = PauseWhenPlaying(app, b => true);
                 Assert.True(app.Do(() => App.Field(board, "_continue") != null && ((IEnumerable<Symbol>)App.Field(board, "_pauseSymbols")).Count() == 4));
-                Assert.Equal(ViewStates.Visible, app.Do(() => PauseAd(app).Visibility));
+                AdView ad = app.Do(() => PauseAd(app));
+                Assert.Equal(ViewStates.Visible, app.Do(() => ad.Visibility));
                 int frames = app.Do(() => board.FramesElapsed);
                 app.Frames(30);
                 Assert.Equal(frames, app.Do(() => board.FramesElapsed));
@@ -177,6 +178,9 @@ namespace Zoing.Tests
                 Assert.Equal(ViewStates.Gone, app.Do(() => PauseAd(app).Visibility));
 
                 PauseWhenPlaying(app, b => b == board);
+                // The pause menu shows the same banner again, not one more beside the hidden one.
+                Assert.Same(ad, app.Do(() => PauseAd(app)));
+                app.WaitFor(() => app.Do(() => ad.Visibility == ViewStates.Visible), 10);
                 TapWidget(app, board, board, "_replay");
                 Board replay = PauseWhenPlaying(app, b => b != board);
                 Assert.Equal(1, app.Do(() => replay.Level.Number));
@@ -197,6 +201,8 @@ namespace Zoing.Tests
                 TapLevel(app, Carousel(app), 1);
                 Board board = WaitFor<Board>(app, b => b.FramesElapsed > 30);
                 app.Close();
+                // Paused, the activity no longer listens to the sensors.
+                Assert.Null(app.Activity);
                 frames = board.FramesElapsed;
                 Assert.Contains($"<SavedGame level=\"1\" score=\"{frames}\">", File.ReadAllText(app.GamePath("Zoing Game.xml")));
             }

@@ -178,6 +178,15 @@ namespace Dalrovo.ZoingAndroid
             return new AdManager(() => new Dalrovo.MediaFramework.Graphics.Size(AdSize.Banner.Width, AdSize.Banner.Height) * Resources.DisplayMetrics.Density,
                                  adUnit => this.Invoke(() =>
                                                        {
+                                                           // A later request for the same ad unit loads its
+                                                           // banner again, so the content view holds one
+                                                           // AdView per unit and hiding reaches it.
+                                                           if (_loadedAds.TryGetValue(adUnit, out AdView shown))
+                                                           {
+                                                               shown.LoadAd(request);
+                                                               return;
+                                                           }
+
                                                            AdView ad = new AdView(_activity)
                                                                        {
                                                                            AdSize = AdSize.Banner,
@@ -188,9 +197,6 @@ namespace Dalrovo.ZoingAndroid
                                                            // reloads with the same request when it is closed.
                                                            ad.AdListener = new Listener(() => ad.Visibility = ViewStates.Visible, () => ad.LoadAd(request));
 
-                                                           // A later request for the same ad unit replaces the
-                                                           // dictionary entry, but the earlier AdView stays in
-                                                           // the content view.
                                                            _loadedAds[adUnit] = ad;
 
                                                            _activity.AddContentView(ad, null);
@@ -316,8 +322,10 @@ namespace Dalrovo.ZoingAndroid
             builder.Port = 8123;
             builder.Query = parameters.ToString();
 
-            HttpClient client = new HttpClient();
-            await client.GetAsync(builder.Uri);
+            using (HttpClient client = new HttpClient())
+            {
+                await client.GetAsync(builder.Uri);
+            }
         }
 
         public override bool OnTouchEvent(MotionEvent e)

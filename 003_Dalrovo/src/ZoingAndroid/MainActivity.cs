@@ -41,13 +41,10 @@ namespace Dalrovo.ZoingAndroid
 
             SensorManager sensorManager = (SensorManager)GetSystemService(SensorService);
             _accelerometer = sensorManager.GetDefaultSensor(SensorType.Accelerometer);
-            // Both sensors feed OnSensorChanged, and each one only replaces its own array.
-            sensorManager.RegisterListener(this, _accelerometer, SensorDelay.Normal);
             // The arrays start as zeros, so the rotation can be computed before the other sensor
             // has reported.
             _mostRecentAccelerometer = new float[3];
             _magneticField = sensorManager.GetDefaultSensor(SensorType.MagneticField);
-            sensorManager.RegisterListener(this, _magneticField, SensorDelay.Normal);
             _mostRecentMagneticField = new float[3];
 
             RequestWindowFeature(WindowFeatures.NoTitle);
@@ -129,6 +126,8 @@ namespace Dalrovo.ZoingAndroid
         {
             base.OnPause();
 
+            // The sensors are listened to only while the activity is in front.
+            ((SensorManager)GetSystemService(SensorService)).UnregisterListener(this);
             _view.Pause();
         }
 
@@ -136,6 +135,10 @@ namespace Dalrovo.ZoingAndroid
         {
             base.OnResume();
 
+            // Both sensors feed OnSensorChanged, and each one only replaces its own array.
+            SensorManager sensorManager = (SensorManager)GetSystemService(SensorService);
+            sensorManager.RegisterListener(this, _accelerometer, SensorDelay.Normal);
+            sensorManager.RegisterListener(this, _magneticField, SensorDelay.Normal);
             _view.Resume();
         }
 

@@ -28,6 +28,8 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
         private TextureLayer _textureLayer;
         private int _maxLayerLength;
 
+        private bool _renderingToTexture;
+
         private OpenGLProgram _shaderProgram;
         private int _indexAttribPosition;
         private int _indexAttribTextureCoordinates;
@@ -58,7 +60,11 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
             // is neither drawn into the texture nor lost; the original is restored afterwards.
             TextureLayer originalLayer = _textureLayer;
             _textureLayer = new TextureLayer();
+            // Batches that end early inside the render action are drawn into the texture too, so
+            // they take its blend.
+            _renderingToTexture = true;
             Texture result = new OpenGLES20Texture(width, height, render, reset);
+            _renderingToTexture = false;
             _textureLayer = originalLayer;
             return result;
         }
@@ -281,7 +287,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 _textureLayer.ClippingX != x || _textureLayer.ClippingY != y || _textureLayer.ClippingWidth != width || _textureLayer.ClippingHeight != height ||
                 _textureLayer.IsComposite != openGLTexture.IsRendered)
             {
-                RenderTexture(_textureLayer, false);
+                RenderTexture(_textureLayer, _renderingToTexture);
 
                 _textureLayer.Index = 0;
                 _textureLayer.TextureId = openGLTexture.TextureId;

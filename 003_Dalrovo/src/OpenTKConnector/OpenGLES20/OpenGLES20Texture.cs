@@ -76,6 +76,10 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 FramebufferErrorCode statusCode = GL.CheckFramebufferStatus(FramebufferTarget.Framebuffer);
                 if (statusCode != FramebufferErrorCode.FramebufferComplete)
                 {
+                    // The caller's framebuffer is bound again, and the texture and framebuffer made
+                    // here are deleted.
+                    GL.BindFramebuffer(FramebufferTarget.Framebuffer, saveFrameBufferId);
+                    Flush();
                     throw new InvalidOperationException("Could not create frame buffer: " + statusCode + ", " + GetError());
                 }
 
@@ -105,7 +109,11 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
             {
                 if (_textureId == _Unassigned && _dataProvider != null)
                 {
-                    _textureId = BindTexture(new Image(_dataProvider(), Texture.ReductionFactor), true);
+                    // The image closes the stream once read, and its pixels are freed once bound.
+                    using (Image image = new Image(_dataProvider(), Texture.ReductionFactor))
+                    {
+                        _textureId = BindTexture(image, true);
+                    }
                 }
                 return (int)_textureId;
             }

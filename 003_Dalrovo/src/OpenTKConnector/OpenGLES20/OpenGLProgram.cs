@@ -54,6 +54,8 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 }
 
                 GL.DeleteProgram(_program);
+                // The program is gone, so neither Dispose nor the finalizer deletes its name again.
+                _disposed = true;
                 // A bare throw rethrows the original exception with its info log.
                 throw;
             }
@@ -105,8 +107,9 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 _attributes.Add(attributeName);
                 // The location is the name's position in the list, so the first attribute added
                 // gets 0 and the second gets 1. GL applies this binding only at the next link of
-                // the program.
+                // the program, so the program is linked again.
                 GL.BindAttribLocation(_program, _attributes.IndexOf(attributeName), attributeName);
+                Link(_program);
             }
         }
 
@@ -154,10 +157,10 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
             {
                 if (disposing)
                 {
+                    // GL calls need the context current on the calling thread, which the finalizer
+                    // thread never has, so only Dispose deletes the program.
+                    GL.DeleteProgram(_program);
                 }
-
-                // Code to dispose the un-managed resources of the class
-                GL.DeleteProgram(_program);
 
                 // Setting this flag makes repeated Dispose calls delete the program only once.
                 _disposed = true;
