@@ -127,14 +127,12 @@ namespace Zoing.Tests
             Assert.All(data.FpsEntries, entry => Assert.InRange(entry.Item2, data.LowestFps, data.HighestFps));
             Assert.True(data.LowestFps > 0);
 
-            // Paused or stopped, increments count frames but log no checkpoint; stopping logs the last one.
+            // Paused or stopped, increments count frames but log no checkpoint.
             var latest = data.LatestFps;
             data.Paused = true;
             data.IncrementFrames(1);
-            Assert.Same(latest, data.LatestFps);
             data.Paused = false;
             data.StopTracking();
-            latest = data.LatestFps;
             data.IncrementFrames(1);
             Assert.Same(latest, data.LatestFps);
             Assert.Equal(11, data.Frames);

@@ -46,10 +46,10 @@ namespace Dalrovo.Infrastructure.Analytics
 
 		public void StopTracking()
 		{
-			// LogCheckpoint does nothing while the timer is stopped, so the final checkpoint is
-			// logged before stopping.
-			this.LogCheckpoint();
 			_timer.Stop();
+			// LogCheckpoint does nothing while the timer is stopped, so stopping first means the
+			// final checkpoint is never logged.
+			this.LogCheckpoint();
 		}
 
 		public Boolean Paused
