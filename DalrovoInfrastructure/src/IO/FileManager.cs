@@ -123,15 +123,15 @@ namespace Dalrovo.Infrastructure.IO
 
 				foreach (var filePath in ListFiles(folder))
 				{
-					int temp;
+					int score;
 
 					// Files whose contents do not parse as an integer are skipped silently, so
 					// their scores are lost once the folder is deleted.
-					if (Int32.TryParse(ReadTextFile(filePath), out temp))
+					if (Int32.TryParse(ReadTextFile(filePath), out score))
 					{
 						// Add throws on a duplicate key, so two file names mapping to the same key
 						// would abort the migration.
-						data.Add(map[Path.GetFileName(filePath)], temp);
+						data.Add(map[Path.GetFileName(filePath)], score);
 					}
 				}
 
