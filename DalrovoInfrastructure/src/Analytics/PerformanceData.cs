@@ -99,7 +99,7 @@ namespace Dalrovo.Infrastructure.Analytics
 				var elapsed = _timer.Elapsed - _previousCheckpoint;
 				// A zero elapsed time gives infinity, or NaN when no frames were added either. For
 				// example, 90 frames over 1.5 s gives 60.
-				var fps = (Double)(this.Frames - _previousFramesRendered) / elapsed.TotalSeconds;
+				var fps = (this.Frames - _previousFramesRendered) / elapsed.TotalSeconds;
 
 				_previousCheckpoint = _timer.Elapsed;
 				_previousFramesRendered = this.Frames;
@@ -145,7 +145,7 @@ namespace Dalrovo.Infrastructure.Analytics
 			get
 			{
 				// This is NaN or infinity before any time has elapsed.
-				return ((Double)this.Frames / this.Elapsed.TotalSeconds);
+				return this.Frames / this.Elapsed.TotalSeconds;
 			}
 		}
 

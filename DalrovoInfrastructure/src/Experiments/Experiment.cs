@@ -90,7 +90,7 @@ namespace Dalrovo.Infrastructure.Experiments
 
 			// Stores each group's share of the total, for example 30 of 100 becomes 0.3; a zero
 			// total gives 0 rather than NaN. Duplicate group names throw here.
-			_groups = groups.ToDictionary(group => group.Item1, group => total != 0 ? ((Double)group.Item2 / (Double)total) : 0);
+			_groups = groups.ToDictionary(group => group.Item1, group => total != 0 ? ((Double)group.Item2 / total) : 0);
 		}
 	}
 }
