@@ -13,7 +13,7 @@ namespace Dalrovo.MediaFramework
         #region Fields
 
         private double _elapsed;
-        private double _target;
+        private double _duration;
 
         #endregion
 
@@ -88,7 +88,7 @@ namespace Dalrovo.MediaFramework
             PreviousValue = Value;
             TargetValue = target;
 
-            _target = duration;
+            _duration = duration;
             _elapsed = 0;
         }
 
@@ -98,12 +98,12 @@ namespace Dalrovo.MediaFramework
         /// </summary>
         public void AdvanceAnimation(double elapsed)
         {
-            if (_target > _elapsed)
+            if (_duration > _elapsed)
             {
                 _elapsed += elapsed;
-                double normalizedElapsed = Math.Min(_target, _elapsed);
+                double clampedElapsed = Math.Min(_duration, _elapsed);
 
-                Value = Animator.Interpolate(PreviousValue, TargetValue, _target, normalizedElapsed, Curve);
+                Value = Animator.Interpolate(PreviousValue, TargetValue, _duration, clampedElapsed, Curve);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Dalrovo.MediaFramework
             get
             {
                 // A zero duration counts as fully animated, which also avoids dividing by zero.
-                return _target != 0 ? Math.Min(1, _elapsed / _target) : 1;
+                return _duration != 0 ? Math.Min(1, _elapsed / _duration) : 1;
             }
         }
 
@@ -121,7 +121,7 @@ namespace Dalrovo.MediaFramework
             Value = Animator.Interpolate(PreviousValue, TargetValue, total, current, Curve);
             // Maps current out of total onto this animation's own duration, e.g. duration 2, total
             // 4, current 1 gives elapsed 0.5.
-            _elapsed = (_target * current) / total;
+            _elapsed = (_duration * current) / total;
         }
 
         #endregion
