@@ -41,10 +41,9 @@ namespace Dalrovo.MediaFramework
         /// </summary>
         public void SetValue(T value)
         {
-            T newValue = value;
-            TargetValue = newValue;
-            PreviousValue = newValue;
-            Value = newValue;
+            TargetValue = value;
+            PreviousValue = value;
+            Value = value;
         }
 
         public T Value
