@@ -63,38 +63,38 @@ namespace Dalrovo.MediaFramework
                     break;
             }
 
-            object value;
-            if (!TypeCalculators.TryGetValue(typeof(T), out value))
+            object calculator;
+            if (!TypeCalculators.TryGetValue(typeof(T), out calculator))
             {
                 // Thrown for any type not registered in GetCalculators.
                 throw new InvalidOperationException("Animator doesn't support type " + typeof(T) + ".");
             }
 
-            return ((Func<T, T, double, T>) value)(start, finish, percent);
+            return ((Func<T, T, double, T>) calculator)(start, finish, percent);
         }
 
         private static Dictionary<Type, object> GetCalculators()
         {
-            var types = new Dictionary<Type, object>();
+            var calculators = new Dictionary<Type, object>();
 
             // Works from the finish back: finish - (finish-start)*(1-p), so p=1 gives finish and
             // p=0 gives start; e.g. 0 to 10 at p=0.3 gives 3.
             var floatCalculator = new Func<float, float, double, float>((start, finish, percent) => finish - ((finish - start) * (1f - (float) percent)));
-            types.Add(typeof(float), floatCalculator);
+            calculators.Add(typeof(float), floatCalculator);
 
             var pointCalculator = new Func<Point, Point, double, Point>((start, finish, percent) => finish - ((finish - start) * (1f - (float) percent)));
-            types.Add(typeof(Point), pointCalculator);
+            calculators.Add(typeof(Point), pointCalculator);
 
             var sizeCalculator = new Func<Size, Size, double, Size>((start, finish, percent) => finish - ((finish - start) * (1f - (float) percent)));
-            types.Add(typeof(Size), sizeCalculator);
+            calculators.Add(typeof(Size), sizeCalculator);
 
             var rectangleCalculator = new Func<Rectangle, Rectangle, double, Rectangle>((start, finish, percent) => finish - ((finish - start) * (1f - (float) percent)));
-            types.Add(typeof(Rectangle), rectangleCalculator);
+            calculators.Add(typeof(Rectangle), rectangleCalculator);
 
             var colorCalculator = new Func<Color, Color, double, Color>((start, finish, percent) => finish - ((finish - start) * (1f - (float) percent)));
-            types.Add(typeof(Color), colorCalculator);
+            calculators.Add(typeof(Color), colorCalculator);
 
-            return types;
+            return calculators;
         }
 
         #endregion
