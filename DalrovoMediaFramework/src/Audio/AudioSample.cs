@@ -14,9 +14,9 @@ namespace Dalrovo.MediaFramework.Audio
         private readonly AudioManager _audioManager;
         private readonly Func<object> _dataProvider;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float _referenceDistance;
+        private float _minDistance;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float _maxProximityDistance;
+        private float _maxDistance;
 
         #endregion
 
@@ -41,9 +41,9 @@ namespace Dalrovo.MediaFramework.Audio
         /// Write-only; the value is kept for the audio back end but cannot be read through this
         /// property.
         /// </summary>
-        public float MinDistance { set { _referenceDistance = value; } }
+        public float MinDistance { set { _minDistance = value; } }
 
-        public float MaxDistance { set { _maxProximityDistance = value; } }
+        public float MaxDistance { set { _maxDistance = value; } }
 
         public bool Loop { get; set; }
         
