@@ -40,10 +40,10 @@ namespace Dalrovo.MediaFramework.Graphics
       public unsafe Image(Stream stream, Int32 reductionFactor)
       {
          using (var gzip = new GZipStream(stream, CompressionMode.Decompress))
-         using (var br = new BinaryReader(gzip))
+         using (var reader = new BinaryReader(gzip))
          {
-            var width = br.ReadUInt16();
-            var height = br.ReadUInt16();
+            var width = reader.ReadUInt16();
+            var height = reader.ReadUInt16();
             // Integer division drops remainders: width 1001 at factor 2 gives 500, but the loop
             // samples 501 columns, so the check below discards the last.
             Width = width / reductionFactor;
@@ -57,17 +57,17 @@ namespace Dalrovo.MediaFramework.Graphics
                var column = 0;
                for (var x = 0; x < width; x += reductionFactor, column++)
                {
-                  var pixel = br.ReadUInt32();
+                  var pixel = reader.ReadUInt32();
                   if (row < Height && column < Width)
                      _bufferPointer[row * Width + column] = pixel;
                   // Skips the factor-1 unsampled pixels after it, up to the end of the row.
                   for (var skip = 1; skip < reductionFactor && x + skip < width; skip++)
-                     br.ReadUInt32();
+                     reader.ReadUInt32();
                }
                // Skips the factor-1 unsampled rows, or as many as are left after the last
                // sampled row; at factor 1 nothing is skipped.
                for (var x = 0; x < width * Math.Min(reductionFactor - 1, height - y - 1); x++)
-                  br.ReadInt32();
+                  reader.ReadInt32();
             }
          }
       }
@@ -118,26 +118,26 @@ namespace Dalrovo.MediaFramework.Graphics
             y2 = 0;
          }
 
-         var texture = new Image(width, height);
+         var joined = new Image(width, height);
 
          for (var y = 0; y < Height; y++)
          {
-            var m = y*Width;
-            var n = x1 + (y + y1)*width;
+            var sourceOffset = y*Width;
+            var targetOffset = x1 + (y + y1)*width;
 
             for (var x = 0; x < Width; x++)
-               texture._bufferPointer[n + x] = _bufferPointer[m + x];
+               joined._bufferPointer[targetOffset + x] = _bufferPointer[sourceOffset + x];
          }
          for (var y = 0; y < image.Height; y++)
          {
-            var m = y*image.Width;
-            var n = x2 + (y + y2)*width;
+            var sourceOffset = y*image.Width;
+            var targetOffset = x2 + (y + y2)*width;
 
             for (var x = 0; x < image.Width; x++)
-               texture._bufferPointer[n + x] = image._bufferPointer[m + x];
+               joined._bufferPointer[targetOffset + x] = image._bufferPointer[sourceOffset + x];
          }
 
-         return texture;
+         return joined;
       }
 
       /// <summary>
@@ -148,7 +148,7 @@ namespace Dalrovo.MediaFramework.Graphics
       {
          var widthRatio = (Double) Width/width;
          var heightRatio = (Double) Height/height;
-         var texture = new Image(width, height);
+         var scaled = new Image(width, height);
          var values = new Double[(Int32) (Math.Ceiling(widthRatio)*Math.Ceiling(heightRatio))];
 
          for (var x = 0; x < width; x++)
@@ -170,11 +170,11 @@ namespace Dalrovo.MediaFramework.Graphics
                UInt32 pixel = 0;
                for (var shift = 0; shift < 32; shift += 8)
                   pixel |= (UInt32) values.Average(value => ((UInt32) value >> shift) & 0xFF) << shift;
-               texture._bufferPointer[x + y*width] = pixel;
+               scaled._bufferPointer[x + y*width] = pixel;
             }
          }
 
-         return texture;
+         return scaled;
       }
 
       public Image ScaleToWidth(Int32 width)
@@ -191,7 +191,7 @@ namespace Dalrovo.MediaFramework.Graphics
          var isRotation180 = rotation == Rotation.Rotation180;
          var width = !isRotation180 ? Height : Width;
          var height = !isRotation180 ? Width : Height;
-         var texture = new Image(width, height);
+         var rotated = new Image(width, height);
 
          var newX = 0;
          var newY = 0;
@@ -203,24 +203,24 @@ namespace Dalrovo.MediaFramework.Graphics
                switch (rotation)
                {
                   case Rotation.Rotation90:
-                     newX = texture.Width - y - 1;
+                     newX = rotated.Width - y - 1;
                      newY = x;
                      break;
                   case Rotation.Rotation180:
-                     newX = texture.Width - x - 1;
-                     newY = texture.Height - y - 1;
+                     newX = rotated.Width - x - 1;
+                     newY = rotated.Height - y - 1;
                      break;
                   case Rotation.Rotation270:
                      newX = y;
-                     newY = texture.Height - x - 1;
+                     newY = rotated.Height - x - 1;
                      break;
                }
 
-               texture._bufferPointer[newX + newY*texture.Width] = _bufferPointer[x + y*Width];
+               rotated._bufferPointer[newX + newY*rotated.Width] = _bufferPointer[x + y*Width];
             }
          }
 
-         return texture;
+         return rotated;
       }
 
       public void Dispose()
