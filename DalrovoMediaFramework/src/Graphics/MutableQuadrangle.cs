@@ -101,7 +101,7 @@ namespace Dalrovo.MediaFramework.Graphics
             }
         }
 
-        [DebuggerDisplay("{((Quadrangle)this).Width}")]
+        [DebuggerDisplay("{((Quadrangle)this).Height}")]
         public override float Height
         {
             get
