@@ -253,10 +253,9 @@ namespace Dalrovo.MediaFramework.Graphics
                 pt4 = ((pt4 - oldCenter) * scale) + oldCenter;
             }
 
-            Point newCenter = _newCenter;
             // The move carries the saved centre to _newCenter, so scale and rotation do not shift
             // the target position.
-            Point translateVector = newCenter - oldCenter;
+            Point translateVector = _newCenter - oldCenter;
             pt1 += translateVector;
             pt2 += translateVector;
             pt3 += translateVector;
