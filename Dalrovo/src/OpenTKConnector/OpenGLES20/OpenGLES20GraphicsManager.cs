@@ -133,7 +133,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
         private void RenderTexture(TextureLayer layer, bool renderToTexture)
         {
             int textureId = layer.TextureId;
-            Color colorAdjust = layer.ColorAdustment;
+            Color colorAdjust = layer.ColorAdjustment;
 
             // A layer with zero alpha draws nothing and is skipped; this also covers a freshly
             // reset layer, whose tint is Color.Zero.
@@ -283,7 +283,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
             ConvertBoardRectangleToClippingBounds(clippingBounds, out x, out y, out width, out height);
             // Any change in texture, tint, clipping or blend mode ends the current batch. Flushing
             // first keeps the draw order.
-            if (_textureLayer.TextureId != openGLTexture.TextureId || _textureLayer.ColorAdustment != graphic.ColorAdjustment ||
+            if (_textureLayer.TextureId != openGLTexture.TextureId || _textureLayer.ColorAdjustment != graphic.ColorAdjustment ||
                 _textureLayer.ClippingX != x || _textureLayer.ClippingY != y || _textureLayer.ClippingWidth != width || _textureLayer.ClippingHeight != height ||
                 _textureLayer.IsComposite != openGLTexture.IsRendered)
             {
@@ -291,7 +291,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
 
                 _textureLayer.Index = 0;
                 _textureLayer.TextureId = openGLTexture.TextureId;
-                _textureLayer.ColorAdustment = graphic.ColorAdjustment;
+                _textureLayer.ColorAdjustment = graphic.ColorAdjustment;
                 _textureLayer.ClippingX = x;
                 _textureLayer.ClippingY = y;
                 _textureLayer.ClippingWidth = width;
@@ -342,7 +342,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
         {
             internal float[] TextureCoords;
             internal float[] PositionCoords;
-            internal Color ColorAdustment;
+            internal Color ColorAdjustment;
             internal int Index;
             internal int TextureId;
             internal int ClippingX;
@@ -356,14 +356,14 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 TextureId = -1;
                 TextureCoords = new float[_FloatsPerQuad];
                 PositionCoords = new float[_FloatsPerQuad];
-                ColorAdustment = Color.Zero;
+                ColorAdjustment = Color.Zero;
             }
 
             internal void Reset()
             {
                 Index = 0;
                 TextureId = -1;
-                ColorAdustment = Color.Zero;
+                ColorAdjustment = Color.Zero;
                 ClippingX = ClippingY = ClippingWidth = ClippingHeight = 0;
                 IsComposite = false;
             }
