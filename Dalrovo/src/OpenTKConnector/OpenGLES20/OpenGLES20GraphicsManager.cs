@@ -14,7 +14,6 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
     /// </summary>
     public abstract class OpenGLES20GraphicsManager : GraphicsManager
     {
-        private const int _Unassigned = 0;
         /// <summary>
         /// Each quad is stored as two triangles sharing corners 1 and 3, so it takes six vertices
         /// of two floats each, twelve floats in all.
