@@ -212,10 +212,10 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
 
         public override async Task<Image> GetScreenshotImage()
         {
-            int[] iport = new int[4];
-            GL.GetInteger(GetPName.Viewport, iport);
-            int width = iport[2];
-            int height = iport[3];
+            int[] viewport = new int[4];
+            GL.GetInteger(GetPName.Viewport, viewport);
+            int width = viewport[2];
+            int height = viewport[3];
 
             // Four bytes per RGBA pixel.
             IntPtr buffer = Marshal.AllocHGlobal(4 * width * height);
@@ -236,17 +236,16 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                     // ReadPixels returns rows bottom-up, so the rows are swapped to put the top
                     // row first.
                     const bool FlipVertical = true;
-                    // Holds the total pixel count, not the length of one row; flipped is the start
-                    // of the row mirrored from y.
-                    int lineLength = width * height;
+                    // flipped is the start of the row mirrored from y.
+                    int pixelCount = width * height;
                     for (int y = 0; y < height / 2 && FlipVertical; y++)
                     {
-                        int flipped = lineLength - (y + 1) * width;
+                        int flipped = pixelCount - (y + 1) * width;
                         for (int x = 0; x < width; x++)
                         {
-                            uint temp = *(ptr + (int)(y * width + x));
-                            *(ptr + (int)(y * width + x)) = *(ptr + (int)(flipped + x));
-                            *(ptr + (int)(flipped + x)) = temp;
+                            uint temp = *(ptr + y * width + x);
+                            *(ptr + y * width + x) = *(ptr + flipped + x);
+                            *(ptr + flipped + x) = temp;
                         }
                     }
                 }
