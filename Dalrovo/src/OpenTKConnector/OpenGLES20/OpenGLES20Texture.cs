@@ -162,7 +162,7 @@ namespace Dalrovo.OpenTKConnector.OpenGLES20
                 {
                     for (int x = 0; x < image.Width; x++)
                     {
-                        *(destination + y * width + x) = *(source + (int)(y * image.Width + x));
+                        *(destination + y * width + x) = *(source + y * image.Width + x);
                     }
                 }
             }
