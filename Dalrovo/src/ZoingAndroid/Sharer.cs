@@ -31,23 +31,23 @@ namespace Dalrovo.ZoingAndroid
 
             string path;
 
-            using (Bitmap x = Bitmap.CreateBitmap(info.Image.Width, info.Image.Height, Bitmap.Config.Argb8888))
+            using (Bitmap bitmap = Bitmap.CreateBitmap(info.Image.Width, info.Image.Height, Bitmap.Config.Argb8888))
             {
-                uint* s = (uint*)info.Image.Buffer.ToPointer();
-                uint* d = (uint*)x.LockPixels().ToPointer();
+                uint* source = (uint*)info.Image.Buffer.ToPointer();
+                uint* destination = (uint*)bitmap.LockPixels().ToPointer();
 
                 // Copies Width * Height 32-bit pixels one to one, so the source buffer must hold
                 // ARGB pixels in the same order and packing as an Argb8888 bitmap; a 4x3 image
                 // copies 12 values.
                 for (int i = 0; i < info.Image.Width * info.Image.Height; i++)
                 {
-                    *(d + i) = *(s + i);
+                    *(destination + i) = *(source + i);
                 }
 
                 // Pixels must be unlocked before the bitmap is handed to the media store.
-                x.UnlockPixels();
+                bitmap.UnlockPixels();
                 // The path returned here becomes the stream attached to the share intent.
-                path = MediaStore.Images.Media.InsertImage(activity.BaseContext.ContentResolver, x, _ImageTitle, string.Format("{0}{1}{2}", info.Text, System.Environment.NewLine, info.Url));
+                path = MediaStore.Images.Media.InsertImage(activity.BaseContext.ContentResolver, bitmap, _ImageTitle, string.Format("{0}{1}{2}", info.Text, System.Environment.NewLine, info.Url));
             }
 
             Intent intent = new Intent(Intent.ActionSend)
