@@ -113,12 +113,12 @@ namespace Dalrovo.ZoingAndroid
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            if (_activityCompletedActions.TryGetValue((ActivityType)requestCode, out Action<Intent, Result> result))
+            if (_activityCompletedActions.TryGetValue((ActivityType)requestCode, out Action<Intent, Result> callback))
             {
                 // The callback is removed before it runs, so a callback that starts the same
                 // activity type again registers a fresh one.
                 _activityCompletedActions.Remove((ActivityType)requestCode);
-                result(data, resultCode);
+                callback(data, resultCode);
             }
         }
 
