@@ -240,7 +240,7 @@ namespace Zoing.Tests
             AndroidAudioManager audioManager = new AndroidAudioManager(app.Activity, () => settings.Mute);
             return new Dalrovo.Zoing.View(view.Width, view.Height, logger, fileManager, settings, url => { }, Thread.Sleep,
                 (Func<Orientation>)App.Field(view, "_orientationProvider"), (AdManager)Call(view, "CreateAdManager"), audioManager,
-                sample => (AudioSample)Call(view, "GetAudioData", audioManager, settings, sample),
+                sample => (AudioSample)Call(view, "GetAudioSample", audioManager, settings, sample),
                 (GraphicsManager)typeof(GLView).Assembly.GetType("Dalrovo.ZoingAndroid.AndroidGraphicsManager").GetMethod("CreateInstance").Invoke(null, new object[] { view.Context, settings }), (LevelManager)Call(view, "CreateLevelManager", fileManager),
                 assetType, imageSaver, info => { });
         }

@@ -213,7 +213,7 @@ namespace Dalrovo.ZoingAndroid
         }
 
         [SuppressMessage("ReSharper", "RedundantArgumentDefaultValue")]
-        private AudioSample GetAudioData(AudioManager audioManager, Settings settings, DefinedSample sample)
+        private AudioSample GetAudioSample(AudioManager audioManager, Settings settings, DefinedSample sample)
         {
             return new AndroidAudioSample(audioManager,
                                           string.Format("{0}|{1}", settings.Skin, sample),
@@ -301,7 +301,7 @@ namespace Dalrovo.ZoingAndroid
                             _orientationProvider,
                             CreateAdManager(),
                             audioManager,
-                            e => GetAudioData(audioManager, settings, e),
+                            sample => GetAudioSample(audioManager, settings, sample),
                             AndroidGraphicsManager.CreateInstance(Context, settings),
                             CreateLevelManager(fileManager),
                             AssetType.None,
