@@ -57,11 +57,11 @@ namespace Dalrovo.Zoing {
         }
 
         public void LogSkin(string skin) {
-            LogEvent(string.Format("Skin_{0}", skin), (Dictionary<string, string>)null);
+            LogEvent(string.Format("Skin_{0}", skin), null);
         }
 
         public void LogOpenWebsite() {
-            LogEvent("OpenWebsite", (Dictionary<string, string>)null);
+            LogEvent("OpenWebsite", null);
         }
 
         public void LogShareLevelCompletion(Level level, string activity, bool completed) {
