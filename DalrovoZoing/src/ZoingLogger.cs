@@ -66,8 +66,8 @@ namespace Dalrovo.Zoing {
 
         public void LogShareLevelCompletion(Level level, string activity, bool completed) {
 
-            string scoreString, scoreSlop;
-            ScoreSummary.GetScoreString(level.Score, out scoreString, 999, out scoreSlop);
+            string scoreString, bestScoreString;
+            ScoreSummary.GetScoreString(level.Score, out scoreString, 999, out bestScoreString);
 
             Dictionary<string, string> data = new Dictionary<string, string>() {
                 { "ShareActivity", activity },
@@ -86,8 +86,8 @@ namespace Dalrovo.Zoing {
             if (level == null)
                 return;
 
-            string scoreString, scoreSlop;
-            ScoreSummary.GetScoreString(level.Score, out scoreString, 999, out scoreSlop);
+            string scoreString, bestScoreString;
+            ScoreSummary.GetScoreString(level.Score, out scoreString, 999, out bestScoreString);
 
             data.Add("LevelNumber", level.Number.ToString());
             data.Add("LevelId", level.UniqueId);
