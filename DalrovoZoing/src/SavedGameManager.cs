@@ -17,9 +17,9 @@ namespace Dalrovo.Zoing
          _saveGamePath = _fileManager.GetPathToFile("Zoing Game.xml");
       }
 
-      public void SaveGame(SavedGame boardInfo)
+      public void SaveGame(SavedGame savedGame)
       {
-         _fileManager.WriteTextFile(_saveGamePath, boardInfo.ToString(), false);
+         _fileManager.WriteTextFile(_saveGamePath, savedGame.ToString(), false);
       }
 
       public void DeleteSavedGame()
@@ -34,16 +34,16 @@ namespace Dalrovo.Zoing
          SavedGame savedGame = default(SavedGame);
          if (_fileManager.FileExists(_saveGamePath))
          {
-            var str = _fileManager.ReadTextFile(_saveGamePath);
-            _logger.LogDebug("Loaded saved game: " + Environment.NewLine + str, false);
+            var xml = _fileManager.ReadTextFile(_saveGamePath);
+            _logger.LogDebug("Loaded saved game: " + Environment.NewLine + xml, false);
             try
             {
-               savedGame = new SavedGame(str);
+               savedGame = new SavedGame(xml);
             }
-            catch (XmlException e1)
+            catch (XmlException exception)
             {
-               _logger.LogException(new Exception("Saved game: " + Environment.NewLine + str));
-               _logger.LogException(e1);
+               _logger.LogException(new Exception("Saved game: " + Environment.NewLine + xml));
+               _logger.LogException(exception);
 
                // The unreadable save is deleted so that the next load does not hit the same error
                // again.
