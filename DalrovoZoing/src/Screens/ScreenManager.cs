@@ -208,17 +208,17 @@ namespace Dalrovo.Zoing.Screens
                 case ScreenType.Game:
                 {
                     Board gameScreen = (Board)_screen;
-                    var completed = gameScreen.CompletionAction;
+                    var completionAction = gameScreen.CompletionAction;
                 
                     // This was the last level, so send the player back to the list of levels
-                    if ((completed != GameCompletionAction.Replay) && (gameScreen.Level.Number == _resourceProvider.LevelManager.LevelCount))
+                    if ((completionAction != GameCompletionAction.Replay) && (gameScreen.Level.Number == _resourceProvider.LevelManager.LevelCount))
                     {
-                        completed = GameCompletionAction.Quit;
+                        completionAction = GameCompletionAction.Quit;
                     }
 
-                    var completeInitialStateCheck = true;
+                    var returnToStartScreen = true;
 
-                    if ((completed == GameCompletionAction.Replay) || (completed == GameCompletionAction.NextLevel))
+                    if ((completionAction == GameCompletionAction.Replay) || (completionAction == GameCompletionAction.NextLevel))
                     {
                         // Tests the unmodified action, so on the last level Replay still replays
                         // the same level.
@@ -234,26 +234,26 @@ namespace Dalrovo.Zoing.Screens
 
                         // A locked next level is unlocked only when enough stars have been earned;
                         // otherwise the player is sent back to the start screen.
-                        var addStar = (_level.Status == Status.Locked);
+                        var levelIsLocked = (_level.Status == Status.Locked);
 
-                        if (!addStar || (_resourceProvider.LevelManager.CalculateAccruedStars() >= _level.RequiredStars))
+                        if (!levelIsLocked || (_resourceProvider.LevelManager.CalculateAccruedStars() >= _level.RequiredStars))
                         {
-                            if (addStar)
+                            if (levelIsLocked)
                             {
                                 _resourceProvider.LevelManager.Unlock(_level);
                             }
 
                             _screen = new Board(_resourceProvider, _level, 0.05f, _resourceProvider.LevelManager.LevelCount, Constants.HasMode(RunModes.TestLevels), _showFinger);
                             _screenType = ScreenType.Game;
-                            completeInitialStateCheck = false;
-                        } // if (!addStar || (_resourceProvider.LevelManager.CalculateAccruedStars() >= _level.RequiredStars))
-                    } // if ((completed == GameCompletionAction.Replay) || (completed == GameCompletionAction.NextLevel))
+                            returnToStartScreen = false;
+                        } // if (!levelIsLocked || (_resourceProvider.LevelManager.CalculateAccruedStars() >= _level.RequiredStars))
+                    } // if ((completionAction == GameCompletionAction.Replay) || (completionAction == GameCompletionAction.NextLevel))
 
-                    if (completeInitialStateCheck)
+                    if (returnToStartScreen)
                     {
                         _screenType = ScreenType.StartScreen;
                         _screen = new StartScreen(_resourceProvider, _level, _showFinger);
-                    } // if (completeInitialStateCheck)
+                    } // if (returnToStartScreen)
 
                     break;
                 }
