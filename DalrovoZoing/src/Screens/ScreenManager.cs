@@ -410,11 +410,10 @@ namespace Dalrovo.Zoing.Screens
             Dictionary<string, string> stats = new Dictionary<string, string>();
 
             Board gameScreen = previousScreen as Board;
-            Board completedScreen = gameScreen;
 
             // Frame rate figures are attached only when a board was completed with all goals;
             // otherwise an empty dictionary is logged.
-            if ((gameScreen != null) && completedScreen.AchievedAllGoals)
+            if ((gameScreen != null) && gameScreen.AchievedAllGoals)
             {
                 stats = new Dictionary<string, string>
                 {
@@ -427,7 +426,7 @@ namespace Dalrovo.Zoing.Screens
                     { "NumberOfFrames", string.Format("{0}", _renderStats.Frames) },
                     { "ElapsedTime", string.Format("{0:hh\\:mm\\:ss}", _renderStats.Elapsed) }
                 };
-            } // if ((gameScreen != null) && completedScreen.AchievedAllGoals)
+            } // if ((gameScreen != null) && gameScreen.AchievedAllGoals)
 
             _resourceProvider.Logger.LogScreenCompletion(previousScreen, _resourceProvider.Settings.Skin, stats);
         }
