@@ -223,12 +223,10 @@ namespace Dalrovo.Zoing.Screens
 							break;
 							// These are correct. The device landscape left is actually landscape right.
 						case Device.Orientation.LandscapeLeft:
-							Point minWidth = ScreenToBoard(ScreenSize.ToPoint());
-							start = minWidth.X + 1;
+							start = ScreenToBoard(ScreenSize.ToPoint()).X + 1;
 							break;
 						case Device.Orientation.LandscapeRight:
-							Point maxWidth = ScreenToBoard(Point.Zero);
-							start = maxWidth.X - 1;
+							start = ScreenToBoard(Point.Zero).X - 1;
 							break;
 					}
 
