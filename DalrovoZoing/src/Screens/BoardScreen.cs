@@ -687,16 +687,16 @@ namespace Dalrovo.Zoing.Screens
 				// Simulates one frame as a time of 1. Ships are advanced collision by collision
 				// until the frame's time is used up, so a fast ship cannot pass through a wall or
 				// another ship between frames.
-				double startTime = 1;
-				while (startTime > 0)
+				double timeRemaining = 1;
+				while (timeRemaining > 0)
 				{
-					IShipCollision collision = ShipCollisionDetector.FindNextCollision(startTime, Ships, GetDiagonal, WallExists);
-					_collisionLog.LogCollisionEvent(_frameCount, startTime, collision, Ships);
+					IShipCollision collision = ShipCollisionDetector.FindNextCollision(timeRemaining, Ships, GetDiagonal, WallExists);
+					_collisionLog.LogCollisionEvent(_frameCount, timeRemaining, collision, Ships);
 
 					// With no collision left, the remaining time is used in full, which ends the
 					// loop.
-					double fullTimeToCollision = collision == NoCollision.Instance ? startTime : collision.Time;
-					startTime -= fullTimeToCollision;
+					double fullTimeToCollision = collision == NoCollision.Instance ? timeRemaining : collision.Time;
+					timeRemaining -= fullTimeToCollision;
 
 					List<Ship> disappearingShips = new List<Ship>();
 					foreach (Ship ship in Ships)
