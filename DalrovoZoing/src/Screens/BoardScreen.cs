@@ -378,8 +378,7 @@ namespace Dalrovo.Zoing.Screens
 			double y = diagonal.Position.Y + .5;
 			// Tests the square's center as a zero-radius point against a ship circle of radius
 			// .111 in board units.
-			IEnumerable<Ship> shipOverlaps = Ships.Where(ship => ShipCollisionDetector.CirclesOverlap(x, y, 0, ship.GridX, ship.GridY, .111f));
-			return shipOverlaps.Any();
+			return Ships.Where(ship => ShipCollisionDetector.CirclesOverlap(x, y, 0, ship.GridX, ship.GridY, .111f)).Any();
 		}
 
 		protected DiagonalMarker DiagonalStart { get; set; }
