@@ -53,7 +53,7 @@ namespace Dalrovo.Zoing.Screens
                 // Seconds are turned into ticks at 60 per tick-second, e.g. 1.5 seconds gives 90
                 // and 2.5 gives 150; the cast truncates any fraction.
                 Duration        = (int) (60 * seconds);
-                CompletionCheck = completionCheck ?? (foo => true);
+                CompletionCheck = completionCheck ?? (tutorial => true);
             }
         }
 
@@ -302,7 +302,7 @@ namespace Dalrovo.Zoing.Screens
         {
             // True only when the touch ends within 0.0001 of the finger centre on both axes,
             // meaning the touch comes from where the finger is.
-            bool isTouchLocationWithinOneUnitOfFinger = Math.Abs(_finger.Bounds.Value.Center.X - finish.X) < 0.0001 && Math.Abs(_finger.Bounds.Value.Center.Y - finish.Y) < 0.0001;
+            bool isTouchFromFinger = Math.Abs(_finger.Bounds.Value.Center.X - finish.X) < 0.0001 && Math.Abs(_finger.Bounds.Value.Center.Y - finish.Y) < 0.0001;
 
             if (State == ScreenState.Postgame && finished)
             {
@@ -322,7 +322,7 @@ namespace Dalrovo.Zoing.Screens
                     _shouldExit      = true;
                 }
             }
-            else if (!isTouchLocationWithinOneUnitOfFinger)
+            else if (!isTouchFromFinger)
             {
                 // A stray touch during play shows the warning for as long as the drag lasts.
                 _forbidden.Alpha.Value = 1f;
@@ -330,7 +330,7 @@ namespace Dalrovo.Zoing.Screens
             
             // Runs after the branch above, so a stray touch that has just finished, or any stray
             // touch after the game, hides the warning again.
-            if (!isTouchLocationWithinOneUnitOfFinger)
+            if (!isTouchFromFinger)
             {
                 if (finished || State == ScreenState.Postgame)
                     _forbidden.Alpha.Value = 0f;
