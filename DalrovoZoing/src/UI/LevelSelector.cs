@@ -302,16 +302,15 @@ namespace Dalrovo.Zoing.UI
             this._fadeTop.Animate(this.TicksSinceLastRender);
             this._fadeBottom.Animate(this.TicksSinceLastRender);
 
-            bool firstRowPreviewNotCreated = false;
+            bool previewCreated = false;
             foreach (var row in this._visibleRows)
             {
                 // At most one preview is rendered per frame, which spreads the cost of rendering
-                // boards off-screen. Despite its name, the flag is set once a preview has been
-                // made.
-                if (row.Preview == null && !firstRowPreviewNotCreated)
+                // boards off-screen. The flag is set once a preview has been made.
+                if (row.Preview == null && !previewCreated)
                 {
                     this.SetLevelRowPreview(row);
-                    firstRowPreviewNotCreated = true;
+                    previewCreated = true;
                 }
 
                 this.RenderRow(row);
