@@ -204,15 +204,15 @@ namespace Dalrovo.Zoing.UI
                 // Once speed falls to 1 row per second or below, the list snaps to the nearest
                 // whole row. It eases a tenth of the gap each tick and lands exactly when within
                 // 0.1 row.
-                var highestPositiveRemainder = (float)Math.Round(this._scrolledRows) - this._scrolledRows;
-                if (Math.Abs(highestPositiveRemainder) < 0.100000024f)
+                var offsetToNearestRow = (float)Math.Round(this._scrolledRows) - this._scrolledRows;
+                if (Math.Abs(offsetToNearestRow) < 0.100000024f)
                 {
                     this._scrolledRows = (float)Math.Round(this._scrolledRows);
                     this._scrollRowsPerSecond = 0;
                 }
                 else
                 {
-                    this._scrolledRows += highestPositiveRemainder * 0.100000024f;
+                    this._scrolledRows += offsetToNearestRow * 0.100000024f;
                 }
             }
 
