@@ -123,8 +123,7 @@ namespace Dalrovo.Zoing.UI
                     if (elapsedMilliseconds > 0)
                     {
                         var pixelsPerSecond = distance * this._pixelsPerGrid / elapsedMilliseconds * 1000f;
-                        var rowsPerSecond = pixelsPerSecond / (6 * this._pixelsPerGrid);
-                        this._scrollRowsPerSecond = rowsPerSecond;
+                        this._scrollRowsPerSecond = pixelsPerSecond / (6 * this._pixelsPerGrid);
                     }
                     this._recentTouches = null;
                 }
