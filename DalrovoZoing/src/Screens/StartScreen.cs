@@ -145,21 +145,21 @@ namespace Dalrovo.Zoing.Screens
 
 		private Queue<DiagonalInfo> GetLettersForEntrance()
 		{
-			var retval = new Queue<DiagonalInfo>();
+			var diagonals = new Queue<DiagonalInfo>();
 
 			var originOfDiagonals = new Point(1, 1);
 			foreach (var letter in "ZOING".Cast<char>().Select(ZoingLogo.GetLetterData))
 			{
 				foreach (DiagonalInfo data in letter.Diagonals)
 				{
-					retval.Enqueue(new DiagonalInfo(data.Position + originOfDiagonals, data.IsSoutheast));
+					diagonals.Enqueue(new DiagonalInfo(data.Position + originOfDiagonals, data.IsSoutheast));
 				}
 				// Each letter starts one column after the previous one ends. This matches the wall
 				// offsets in GetWalls.
 				originOfDiagonals += new Point(letter.Width + 1, 0);
 			}
 
-			return retval;
+			return diagonals;
 		}
 
 		private static IEnumerable<WallInfo> GetWalls(int width, int height)
@@ -361,9 +361,9 @@ namespace Dalrovo.Zoing.Screens
 
 		private bool UnlockLevel()
 		{
-			bool checkIfUnlockingStarsDone = (ResourceProvider.LevelManager.CalculateAccruedStars() >= _levelToUnlock.RequiredStars);
+			bool hasEnoughStars = (ResourceProvider.LevelManager.CalculateAccruedStars() >= _levelToUnlock.RequiredStars);
 
-			if (checkIfUnlockingStarsDone)
+			if (hasEnoughStars)
 			{
 				// One star flies per step. The next star waits until the previous one is more than
 				// 20% through its flight, and no more than RequiredStars stars are sent.
