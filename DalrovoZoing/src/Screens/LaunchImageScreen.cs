@@ -66,7 +66,7 @@ namespace Dalrovo.Zoing.Screens {
                 }
                 // This must step exactly like xOffset in GetWalls, or diagonals won't line up with
                 // the letter walls.
-                origin += new Point((float) (letter.Width + 1), 0);
+                origin += new Point(letter.Width + 1, 0);
             }
         }
         
