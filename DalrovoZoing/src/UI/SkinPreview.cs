@@ -42,9 +42,9 @@ namespace Dalrovo.Zoing.UI
             Size offset = 0.25f * bounds.Size;
 
             // 80% of the inner area; with 100 by 100 bounds, that is 0.8 * 50 = 40 by 40.
-            Size s = 0.8f * (bounds.Size - 2 * offset);
+            Size glyphSize = 0.8f * (bounds.Size - 2 * offset);
             var gpGlyph = graphicElementProvider(DefinedTexture.GoalPending);
-            gpGlyph.ScaleBy(s);
+            gpGlyph.ScaleBy(glyphSize);
             gpGlyph.SaveState();
             gpGlyph.Position = bounds.Center;
             _graphics.Add(gpGlyph);
@@ -85,9 +85,9 @@ namespace Dalrovo.Zoing.UI
 
         protected override void DoRender()
         {
-            Color c = new Color(1f, 1f, 1f, Alpha.Value);
+            Color fadeColor = new Color(1f, 1f, 1f, Alpha.Value);
 
-            _background.AdjustColor(Constants.ColorAreaBackground * c);
+            _background.AdjustColor(Constants.ColorAreaBackground * fadeColor);
             _background.ScaleBy(Swell);
             _background.Animate(TicksSinceLastRender);
 
@@ -97,13 +97,13 @@ namespace Dalrovo.Zoing.UI
 
             foreach (var element in _graphics)
             {
-                element.AdjustColor(c);
-                Point o;
-                if (_offsets.TryGetValue(element, out o))
+                element.AdjustColor(fadeColor);
+                Point cornerOffset;
+                if (_offsets.TryGetValue(element, out cornerOffset))
                 {
                     // Reset to the unrotated corner each frame before rotating, so the rotation is
                     // not applied on top of the last frame's.
-                    element.Position = Bounds.Value.Center + o;
+                    element.Position = Bounds.Value.Center + cornerOffset;
                     element.RotateAround(Bounds.Value.Center, Rotation.Value);
                 }
                 else
