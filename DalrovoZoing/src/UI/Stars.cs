@@ -58,15 +58,15 @@ namespace Dalrovo.Zoing.UI
             for (int c = 0; c < _fullStars.Length; c++)
             {
                 // A Status of 2 lights slots 0 and 1 and leaves slot 2 off.
-                IGraphicElement bg = ((int) Status > c) ? _fullStars[c] : _offStars[c];
+                IGraphicElement star = ((int) Status > c) ? _fullStars[c] : _offStars[c];
 
                 // Centres star c in its third; with a width of 300, the centres fall at Left + 50,
                 // 150 and 250.
-                bg.Position = new Point(Bounds.Value.Left + offset / 2 + c * offset, Bounds.Value.Center.Y);
-                bg.ScaleBy(scale);
-                bg.AdjustColor(new Color(1, 1, 1, Alpha.Value));
-                bg.RotateTo(Rotation.Value);
-                bg.Render(Renderer);
+                star.Position = new Point(Bounds.Value.Left + offset / 2 + c * offset, Bounds.Value.Center.Y);
+                star.ScaleBy(scale);
+                star.AdjustColor(new Color(1, 1, 1, Alpha.Value));
+                star.RotateTo(Rotation.Value);
+                star.Render(Renderer);
             }
         }
     }
