@@ -179,10 +179,10 @@ namespace Dalrovo.Zoing.UI
 
             // Triangular number: with 16 frames, 136. Older frames get smaller weights i, so the
             // weights add up to this.
-            var numPastFrames = _textHistory.Count * (_textHistory.Count + 1) / 2;
+            var totalWeight = _textHistory.Count * (_textHistory.Count + 1) / 2;
             // Alpha is capped at 255/256 so that Pow never gets a base of zero, which would give
             // every frame full opacity.
-            var alphaPerTick = 1 - (float)Math.Pow(1 - Math.Min(byte.MaxValue / 256d, BaseColor.Alpha * Alpha.Value), 1f / numPastFrames);
+            var alphaPerTick = 1 - (float)Math.Pow(1 - Math.Min(byte.MaxValue / 256d, BaseColor.Alpha * Alpha.Value), 1f / totalWeight);
 
             {
                 var i = 1;
@@ -190,11 +190,11 @@ namespace Dalrovo.Zoing.UI
                 {
                     // Older frames get a lower alpha, which leaves a fading trail behind moving
                     // glyphs.
-                    var t = (alphaPerTick * i * 0.5f);
+                    var alpha = (alphaPerTick * i * 0.5f);
 
                     foreach (var character in list.Value)
                     {
-                        character.AdjustColor(new Color(BaseColor.Red, BaseColor.Green, BaseColor.Blue, t));
+                        character.AdjustColor(new Color(BaseColor.Red, BaseColor.Green, BaseColor.Blue, alpha));
                         character.Animate();
                         character.Render(Renderer);
                     }
