@@ -752,7 +752,7 @@ namespace Dalrovo.Zoing.Screens
 				// A black square 10% larger than the screen fades in over 60 frames. The exit
 				// completes when it is fully opaque.
 				_shade = new Symbol(AddAnimationElement, ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.SolidSquare), new Color(0, 0, 0, 1), new Rectangle(1.1f * ScreenSizeInBoardUnits, CenterOfScreenInBoardUnits), () => Direction.South, false);
-				_shade.Alpha.BeginAnimation(0, 1, 60);
+				_shade.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
 			}
 
 			if (_shade.Alpha.PercentAnimated == 1)

@@ -77,10 +77,10 @@ namespace Dalrovo.Zoing.Screens
 			IList<Rectangle> buttons = iconsAndMenu[1].Split(true, 0.02f, 9, 11, 20, 20, 20, 20);
 
 			_starCounter = new StarCounter(AddAnimationElement, GetDownDirection, ResourceProvider, buttons[0], ResourceProvider.LevelManager.CalculateAccruedStars());
-			_starCounter.Alpha.BeginAnimation(0f, 1f, 60);
+			_starCounter.Alpha.BeginAnimation(0f, 1f, Constants.AnimationDuration);
 
 			_filter = new LevelFilterSelector(AddAnimationElement, GetDownDirection, ResourceProvider, buttons[1], ResourceProvider.Settings.LevelFilter);
-			_filter.Alpha.BeginAnimation(0, 1, 60);
+			_filter.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
 
 			var skins = ResourceProvider.Settings.Skins.ToList();
 			// The preview shows the skin after the current one and wraps around. A skin missing
@@ -88,21 +88,21 @@ namespace Dalrovo.Zoing.Screens
 			string skin = skins[(skins.IndexOf(ResourceProvider.Settings.Skin) + 1) % skins.Count];
 			_skinPreview = new SkinPreview(AddAnimationElement, texture => ResourceProvider.TextureFactory.GetGraphicElement(skin, texture), buttons[2].CenteredSquare, GetDownDirection);
 
-			_skinPreview.Alpha.BeginAnimation(0, 1, 60);
+			_skinPreview.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
 
 			IGraphicElement speaker = ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Speaker);
 			_speaker = new OffsetSymbol(AddAnimationElement, speaker, Constants.ColorLightGrey, buttons[3].CenteredSquare, new Point(-buttons[3].CenteredSquare.Width / 4, 0), GetDownDirection);
-			_speaker.Alpha.BeginAnimation(0f, 1f, 60);
+			_speaker.Alpha.BeginAnimation(0f, 1f, Constants.AnimationDuration);
 
 			IGraphicElement speakerSound = ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.SpeakerSound);
 			_speakerSound = new OffsetSymbol(AddAnimationElement, speakerSound, Constants.ColorLightGrey, buttons[3].CenteredSquare, new Point(buttons[3].CenteredSquare.Width / 4, 0), GetDownDirection);
 			SetSpeakerMuteValue();
 
 			_help = new Symbol(AddAnimationElement, ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.QuestionMark), Constants.ColorLightGrey, buttons[4].CenteredSquare, GetDownDirection);
-			_help.Alpha.BeginAnimation(0f, 1f, 60);
+			_help.Alpha.BeginAnimation(0f, 1f, Constants.AnimationDuration);
 
 			_website = new Symbol(AddAnimationElement, ResourceProvider.TextureFactory.GetGraphicElement(DefinedTexture.Website), Constants.ColorLightGrey, buttons[5].CenteredSquare, GetDownDirection);
-			_website.Alpha.BeginAnimation(0f, 1f, 60);
+			_website.Alpha.BeginAnimation(0f, 1f, Constants.AnimationDuration);
 
 			_navigationElements = new Collections.WidgetSet<Widget>();
 			_unlockStars = new List<Symbol>();

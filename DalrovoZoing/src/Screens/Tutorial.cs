@@ -358,7 +358,7 @@ namespace Dalrovo.Zoing.Screens
                     doSwell                  : false
                 );
 
-                dim.Alpha.BeginAnimation(0, 1, 60);
+                dim.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
                 _navigationElements.Add(dim);
 
                 // Buttons are 30 percent of the shorter screen side, e.g. 3 units on a 10 by 16
@@ -375,7 +375,7 @@ namespace Dalrovo.Zoing.Screens
                     doSwell                  : true
                 );
 
-                _replay.Alpha.BeginAnimation(0, 1, 60);
+                _replay.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
                 _navigationElements.Add(_replay);
 
                 _checkmark = new Symbol
@@ -388,7 +388,7 @@ namespace Dalrovo.Zoing.Screens
                     doSwell                  : true
                 );
 
-                _checkmark.Alpha.BeginAnimation(0, 1, 60);
+                _checkmark.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
                 _navigationElements.Add(_checkmark);
 
                 _quit = new Symbol
@@ -401,7 +401,7 @@ namespace Dalrovo.Zoing.Screens
                     doSwell                  : true
                 );
 
-                _quit.Alpha.BeginAnimation(0, 1, 60);
+                _quit.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
                 _navigationElements.Add(_quit);
 
                 return false;
