@@ -90,9 +90,9 @@ namespace Dalrovo.Zoing.UI
          // enough to restart all of their 30-tick animations.
          if (_starBounds.TargetValue != _widgetBounds.Star)
          {
-            _starBounds.BeginAnimation(_widgetBounds.Star, 30);
-            _timesBounds.BeginAnimation(_widgetBounds.Times, 30);
-            _countBounds.BeginAnimation(_widgetBounds.Count, 30);
+            _starBounds.BeginAnimation(_widgetBounds.Star, Constants.AnimationDuration / 2);
+            _timesBounds.BeginAnimation(_widgetBounds.Times, Constants.AnimationDuration / 2);
+            _countBounds.BeginAnimation(_widgetBounds.Count, Constants.AnimationDuration / 2);
          }
 
          _starBounds.AdvanceAnimation(this.TicksSinceLastRender);
