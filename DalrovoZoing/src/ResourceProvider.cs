@@ -54,7 +54,7 @@ namespace Dalrovo.Zoing
             this.LevelManager = levelManager;
             // Saved games are managed by a new manager built from the file manager and logger
             // passed in.
-            this.GameManager = new SavedGameManager(this.FileManager, this.Logger);
+            this.SavedGameManager = new SavedGameManager(this.FileManager, this.Logger);
 
             this.OpenUrl = urlLauncher;
             this.SaveImage = imageSaver;
@@ -87,7 +87,7 @@ namespace Dalrovo.Zoing
             this.AdManager = AdManager.NoAds;
 
             this.LevelManager = master.LevelManager;
-            this.GameManager = master.GameManager;
+            this.SavedGameManager = master.SavedGameManager;
 
             this.OpenUrl = master.OpenUrl;
             this.SaveImage = master.SaveImage;
@@ -135,6 +135,6 @@ namespace Dalrovo.Zoing
 
         public LevelManager LevelManager { get; }
 
-        public SavedGameManager GameManager { get; }
+        public SavedGameManager SavedGameManager { get; }
     }
 }

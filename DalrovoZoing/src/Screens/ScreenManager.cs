@@ -88,7 +88,7 @@ namespace Dalrovo.Zoing.Screens
                 // entrance has placed the goals, diagonals and ships.
                 if ((board != null) && !(board is Tutorial) && board.State >= ScreenState.EntranceFinish)
                 {
-                    _resourceProvider.GameManager.SaveGame(board.SavedGameDetails);
+                    _resourceProvider.SavedGameManager.SaveGame(board.SavedGameDetails);
                 }
             }
         }
@@ -362,7 +362,7 @@ namespace Dalrovo.Zoing.Screens
 
             try
             {
-                savedGame = _resourceProvider.GameManager.GetSavedGame(); 
+                savedGame = _resourceProvider.SavedGameManager.GetSavedGame(); 
             } // try
             catch (Exception exception)
             {
@@ -373,7 +373,7 @@ namespace Dalrovo.Zoing.Screens
             {
                 // The save is deleted before it is restored, so a crash during restore does not
                 // restore it again.
-                _resourceProvider.GameManager.DeleteSavedGame();
+                _resourceProvider.SavedGameManager.DeleteSavedGame();
 
                 _level = _resourceProvider.LevelManager.GetLevel(savedGame.LevelNumber);
                 // Resumes the saved board directly, without the start screen.
