@@ -243,17 +243,17 @@ namespace Dalrovo.Zoing.Physics
         }
         private static bool ShipsAreWithinRange(double timeRemaining, Ship ship1, Ship ship2)
         {
-            var num1 = ship1.GridX - ship2.GridX;
-            var num2 = ship1.GridY - ship2.GridY;
-            var num3 = Math.Pow(num1, 2.0) + Math.Pow(num2, 2.0);
+            var deltaX = ship1.GridX - ship2.GridX;
+            var deltaY = ship1.GridY - ship2.GridY;
+            var distanceSquared = Math.Pow(deltaX, 2.0) + Math.Pow(deltaY, 2.0);
             // The padded radius of 0.222 plus the distance both ships can travel this frame is a
             // cheap bound that rejects far-apart pairs before the exact calculation.
-            return (num3 < Math.Pow(0.222f + (ship1.Speed * timeRemaining) + (ship2.Speed * timeRemaining), 2));
+            return (distanceSquared < Math.Pow(0.222f + (ship1.Speed * timeRemaining) + (ship2.Speed * timeRemaining), 2));
         }
         public static bool CirclesOverlap(double gridX1, double gridY1, double radius1, double gridX2, double gridY2, double radius2)
         {
-            var num = Math.Pow(gridX1 - gridX2, 2.0) + Math.Pow(gridY1 - gridY2, 2.0);
-            return (num < Math.Pow(radius1 + radius2, 2));
+            var distanceSquared = Math.Pow(gridX1 - gridX2, 2.0) + Math.Pow(gridY1 - gridY2, 2.0);
+            return (distanceSquared < Math.Pow(radius1 + radius2, 2));
         }
         private static bool ShipsOnSameAxisSeparatedByNearDiagonal(Ship ship, Ship other, Diagonal diagonal)
         {
@@ -263,21 +263,21 @@ namespace Dalrovo.Zoing.Physics
         }
         private static bool ShipsAreOnOppositeSidesOfSquare(Ship ship, Ship other)
         {
-            double num1;
-            double num2;
+            double shipFraction;
+            double otherFraction;
             // Ships sharing the North–South axis are compared on Y. Every other pairing, including
             // crossing ships, is compared on X.
             if ((ship.Direction == Direction.North || ship.Direction == Direction.South) &&
                 (other.Direction == Direction.North || other.Direction == Direction.South)) {
-                num1 = Ship.GetFraction(ship.GridY);
-                num2 = Ship.GetFraction(other.GridY);
+                shipFraction = Ship.GetFraction(ship.GridY);
+                otherFraction = Ship.GetFraction(other.GridY);
             }
             else {
-                num1 = Ship.GetFraction(ship.GridX);
-                num2 = Ship.GetFraction(other.GridX);
+                shipFraction = Ship.GetFraction(ship.GridX);
+                otherFraction = Ship.GetFraction(other.GridX);
             }
-            var flag1 = (num1 < 0.5 && num2 > 0.5) || (num1 > 0.5 && num2 < 0.5);
-            return flag1 && ShipsAreInSameSquare(ship, other);
+            var onOppositeHalves = (shipFraction < 0.5 && otherFraction > 0.5) || (shipFraction > 0.5 && otherFraction < 0.5);
+            return onOppositeHalves && ShipsAreInSameSquare(ship, other);
         }
         private static bool ShipsOnSameAxisSeparatedByNearWall(Ship ship, Ship other, Func<Direction, Point, bool> wallChecker)
         {
@@ -300,9 +300,9 @@ namespace Dalrovo.Zoing.Physics
         }
         private static bool ShipsAreMovingParallel(Ship ship1, Ship ship2)
         {
-            var flag = ((ship1.Direction == Direction.East) || (ship1.Direction == Direction.West)) && ((ship2.Direction == Direction.East) || (ship2.Direction == Direction.West));
-            var flag2 = ((ship1.Direction == Direction.North) || (ship1.Direction == Direction.South)) && ((ship2.Direction == Direction.North) || (ship2.Direction == Direction.South));
-            return (flag || flag2);
+            var bothEastWest = ((ship1.Direction == Direction.East) || (ship1.Direction == Direction.West)) && ((ship2.Direction == Direction.East) || (ship2.Direction == Direction.West));
+            var bothNorthSouth = ((ship1.Direction == Direction.North) || (ship1.Direction == Direction.South)) && ((ship2.Direction == Direction.North) || (ship2.Direction == Direction.South));
+            return (bothEastWest || bothNorthSouth);
         }
         private static IShipCollision FindNextDiagonalCollision(double timeRemaining, Ship ship, Func<Point, Diagonal> diagonalChecker)
         {
