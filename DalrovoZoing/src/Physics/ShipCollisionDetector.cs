@@ -324,7 +324,7 @@ namespace Dalrovo.Zoing.Physics
                 return NoCollision.Instance;
             }
 
-            double num2 = count;
+            double distance = count;
             switch (ship.Direction) {
                 case Direction.South:
                 case Direction.East:
@@ -336,7 +336,7 @@ namespace Dalrovo.Zoing.Physics
                         return NoCollision.Instance;
                     }
 
-                    num2 += 0.5 - fraction;
+                    distance += 0.5 - fraction;
                     break;
 
                 case Direction.North:
@@ -347,14 +347,14 @@ namespace Dalrovo.Zoing.Physics
                         return NoCollision.Instance;
                     }
 
-                    num2 += fraction - 0.5;
+                    distance += fraction - 0.5;
                     break;
             }
 
             // The 0.111 offset is half of the 0.222 contact distance, so contact occurs when the
             // ship's edge reaches the diagonal rather than its centre. For example, a ship with
             // fraction 0.2 moving East at speed 1 gives (0.3 - 0.111) / 1, about 0.189.
-            var timeDelta = (num2 - 0.111f) / ship.Speed;
+            var timeDelta = (distance - 0.111f) / ship.Speed;
             if (timeDelta > timeRemaining) {
                 return NoCollision.Instance;
             }
@@ -374,7 +374,7 @@ namespace Dalrovo.Zoing.Physics
                 ++count;
             }
 
-            double alpha = count;
+            double distance = count;
             switch (ship.Direction) {
                 case Direction.South:
                 case Direction.East:
@@ -382,20 +382,20 @@ namespace Dalrovo.Zoing.Physics
                     var fraction = Ship.GetFraction(shipPos);
                     // This is the distance to the far edge of the square. For example, a fraction
                     // of 0.25 moving East gives 0.75.
-                    alpha += 1.0 - fraction;
+                    distance += 1.0 - fraction;
                     break;
 
                 case Direction.North:
                 case Direction.West:
                     shipPos = (ship.Direction == Direction.West) ? ship.GridX : ship.GridY;
                     fraction = Ship.GetFraction(shipPos);
-                    alpha += fraction;
+                    distance += fraction;
                     break;
             }
 
             // The same 0.111 half-size offset is used here. With the example above at speed 1, the
             // hit occurs at about 0.639 of a frame.
-            var timeDelta = (alpha - 0.111f) / ship.Speed;
+            var timeDelta = (distance - 0.111f) / ship.Speed;
             if (timeDelta > timeRemaining) {
                 return NoCollision.Instance;
             }
