@@ -110,15 +110,15 @@ namespace Dalrovo.Zoing.Physics
 
         private static IShipCollision CalculateShipToShipCollision(Ship ship, Ship other)
         {
-            // The relative velocity is in grid squares per frame and is not unit length despite
-            // its name. For example, East at speed 2 against West at speed 1 gives (3, 0).
-            var normalizedRelativeVelocity = (GetDirectionVector(ship.Direction).ToDPoint() * ship.Speed) - (GetDirectionVector(other.Direction).ToDPoint() * other.Speed);
+            // The relative velocity is in grid squares per frame and is not unit length. For
+            // example, East at speed 2 against West at speed 1 gives (3, 0).
+            var relativeVelocity = (GetDirectionVector(ship.Direction).ToDPoint() * ship.Speed) - (GetDirectionVector(other.Direction).ToDPoint() * other.Speed);
             // Equal velocities never close the gap, so no collision is possible.
-            if (normalizedRelativeVelocity == DPoint.Zero) {
+            if (relativeVelocity == DPoint.Zero) {
                 return NoCollision.Instance;
             }
 
-            var normalizedCenterline = normalizedRelativeVelocity.Normalize;
+            var normalizedCenterline = relativeVelocity.Normalize;
             var centerA = new DPoint(ship.GridX, ship.GridY);
             var centerB = new DPoint(other.GridX, other.GridY);
             var baToA = centerB - centerA;
@@ -152,17 +152,17 @@ namespace Dalrovo.Zoing.Physics
 
             // This is the distance travelled along the line of approach until the centres are
             // exactly the contact distance apart.
-            var time = projection - Math.Sqrt(rejectionDistanceSquared);
-            var relSpeed = normalizedRelativeVelocity.Magnitude;
+            var distance = projection - Math.Sqrt(rejectionDistanceSquared);
+            var relSpeed = relativeVelocity.Magnitude;
             // If the closing distance exceeds what is covered in one full frame, the contact is
             // beyond this frame. The caller also checks it against timeRemaining.
-            if (relSpeed < time) {
+            if (relSpeed < distance) {
                 return NoCollision.Instance;
             }
 
             // Dividing by speed converts the distance into a fraction of the frame, the same unit
             // as timeRemaining.
-            var normTime = time / relSpeed;
+            var normTime = distance / relSpeed;
             // The flag passed here is true when the ships travel on perpendicular axes, and that
             // is what IsTangential later tests.
             return new ShipToShipCollision(ship, other, !ShipsAreMovingParallel(ship, other), normTime);
