@@ -121,20 +121,20 @@ namespace Dalrovo.Zoing.Physics
             var normalizedCenterline = relativeVelocity.Normalize;
             var centerA = new DPoint(ship.GridX, ship.GridY);
             var centerB = new DPoint(other.GridX, other.GridY);
-            var baToA = centerB - centerA;
+            var aToB = centerB - centerA;
             
             double rejection;
-            var projection = normalizedCenterline.Dot(baToA);
+            var projection = normalizedCenterline.Dot(aToB);
             // A projection of zero or less means the other ship lies behind or beside the line of
             // approach, so the gap only widens.
             if (projection <= 0.0) {
                 return NoCollision.Instance;
             }
 
-            var baToARange = baToA.Magnitude;
+            var aToBDistance = aToB.Magnitude;
             // By Pythagoras this is the squared perpendicular distance from the other centre to
             // the line of travel.
-            rejection = (baToARange * baToARange) - (projection * projection);
+            rejection = (aToBDistance * aToBDistance) - (projection * projection);
             // This limit is compared against a squared distance. It is about 0.222 squared, the
             // same contact distance used in ShipsAreWithinRange.
             var rejectionDistanceLimit = 0.0492840012702942;
