@@ -35,8 +35,7 @@ namespace Dalrovo.Zoing.Physics
                          select c.earliest;
             // First throws when no ship can collide, so callers must pass at least one ship whose
             // CanCollide is true.
-            var collision = result.First();
-            return collision;
+            return result.First();
         }
 
         private static IShipCollision GetEarliestShipToShipCollision(double timeRemaining, Ship ship, IEnumerable<Ship> ships, Func<Point, Diagonal> diagonalChecker, Func<Direction, Point, bool> wallChecker)
