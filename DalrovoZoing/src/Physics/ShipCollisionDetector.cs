@@ -60,16 +60,16 @@ namespace Dalrovo.Zoing.Physics
             // on it.
             var collision = result.FirstOrDefault() ?? NoCollision.Instance;
 
-            var col = collision as ShipToShipCollision;
+            var shipToShip = collision as ShipToShipCollision;
             // A tangential hit can involve several ships at exactly the same time. They are merged
             // into one collision so that every simultaneous partner is resolved together, not only
             // the first in order.
-            if (col != null && col.IsTangential) {
+            if (shipToShip != null && shipToShip.IsTangential) {
                 diagonal = diagonalChecker(ship.Position);
                 // The result of this call is discarded and it has no side effects here.
-                ShipsOnSameAxisSeparatedByNearDiagonal(ship, col.Others.First(), diagonal);
+                ShipsOnSameAxisSeparatedByNearDiagonal(ship, shipToShip.Others.First(), diagonal);
 
-                collision = new ShipToShipCollision(col.Ship, result.OfType<ShipToShipCollision>().Where(c => c.IsTangential && c.Time == col.Time).SelectMany(c => c.Others), true, col.Time);
+                collision = new ShipToShipCollision(shipToShip.Ship, result.OfType<ShipToShipCollision>().Where(c => c.IsTangential && c.Time == shipToShip.Time).SelectMany(c => c.Others), true, shipToShip.Time);
             }
 
             return collision;
