@@ -313,24 +313,24 @@ namespace Dalrovo.Zoing.GameUI
 		{
 			// Moves the ship onto the centre line of the new axis, carrying the offset across the
 			// diagonal. For a southeast diagonal, a North ship at (2.5, 3.7) goes to (2.3, 3.5).
-			var N = diagonal.IsSoutheast ? 1 : -1;
+			var diagonalSign = diagonal.IsSoutheast ? 1 : -1;
 			switch (direction) {
 				case Direction.North:
 				default:
 					newY = Math.Truncate(previousY) + 0.5d;
-					newX = previousX - (previousY - newY) * N;
+					newX = previousX - (previousY - newY) * diagonalSign;
 					break;
 				case Direction.South:
 					newY = Math.Truncate(previousY) + 0.5d;
-					newX = previousX - (previousY - newY) * N;
+					newX = previousX - (previousY - newY) * diagonalSign;
 					break;
 				case Direction.East:
 					newX = Math.Truncate(previousX) + 0.5d;
-					newY = previousY - (previousX - newX) * N;
+					newY = previousY - (previousX - newX) * diagonalSign;
 					break;
 				case Direction.West:
 					newX = Math.Truncate(previousX) + 0.5d;
-					newY = previousY - (previousX - newX) * N;
+					newY = previousY - (previousX - newX) * diagonalSign;
 					break;
 			}
 		}
