@@ -108,12 +108,12 @@ namespace Dalrovo.Zoing.Levels {
                                 let height = levelXml.Attribute("height").Value.ToInt32()
                                 select new LevelInfo(width, height, ParseWalls(width, height, levelXml.Elements("walls").First()), ParseGoals(levelXml.Elements("goals").First()), ParseShips(levelXml.Elements("ships").First()), ParseDiagonals(levelXml.Elements("diagonals").FirstOrDefault()), levelXml.Attribute("gate").Value.ToInt32(), levelXml.Attribute("stars").Value.ToInt32(), this._fileManager.GetMD5Hash);
             var count = 1;
-            foreach(var temp in from c in levels from c2 in c select c2) {
+            foreach(var levelInfo in from c in levels from c2 in c select c2) {
                 int score;
                 // Levels with no saved score get 0.
-                scores.TryGetValue(temp.UniqueId, out score);
+                scores.TryGetValue(levelInfo.UniqueId, out score);
 
-                this._levels.Add(new Level(this.SaveScores, temp, score, count));
+                this._levels.Add(new Level(this.SaveScores, levelInfo, score, count));
                 ++count;
             }
         }
