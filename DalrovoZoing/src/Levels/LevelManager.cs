@@ -169,8 +169,8 @@ namespace Dalrovo.Zoing.Levels {
         }
 
 
-        private static IEnumerable<DiagonalInfo> ParseDiagonals(XElement shipElement) {
-            return from diagonal in (shipElement == null) ? new XElement[0] : shipElement.Elements("diagonal") select new DiagonalInfo(new Point(diagonal.Attribute("x").Value.ToInt32(), diagonal.Attribute("y").Value.ToInt32()), diagonal.AsBoolean("isSoutheast"), default(CollisionEffectInfo));
+        private static IEnumerable<DiagonalInfo> ParseDiagonals(XElement diagonalsElement) {
+            return from diagonal in (diagonalsElement == null) ? new XElement[0] : diagonalsElement.Elements("diagonal") select new DiagonalInfo(new Point(diagonal.Attribute("x").Value.ToInt32(), diagonal.Attribute("y").Value.ToInt32()), diagonal.AsBoolean("isSoutheast"), default(CollisionEffectInfo));
         }
 
 
