@@ -80,9 +80,7 @@ namespace Dalrovo.Zoing.Levels {
 
             // Gate is ten per cell, e.g. 6x10 gives 600; the id delegate ignores its input, so a
             // level's id is just its size, like "6x10".
-            var level = new LevelInfo(width, height, walls, goals, ships, new DiagonalInfo[0], (width * height) * 10, 1, levelString => string.Format("{0}x{1}", width, height));
-
-            return level;
+            return new LevelInfo(width, height, walls, goals, ships, new DiagonalInfo[0], (width * height) * 10, 1, levelString => string.Format("{0}x{1}", width, height));
         }
 
         private void LoadLevels() {
