@@ -202,8 +202,8 @@ namespace Dalrovo.Zoing.MediaTools
                         GetQuadrangle(
                             0.0f,
                             0.0f,
-                            (float)destinationWidth / (float)paddedWidth,
-                            (float)destinationHeight / (float)paddedHeight)),
+                            (float)destinationWidth / paddedWidth,
+                            (float)destinationHeight / paddedHeight)),
                     GetMutableQuadrangle(0.0f, 0.0f, image.Width, image.Height), 
                     AnimationElement.RotationMethod.None, 
                     0.0f, 
@@ -339,7 +339,7 @@ namespace Dalrovo.Zoing.MediaTools
                 new AnimationElement(
                     new TextureArea(
                         texture,
-                        GetQuadrangle(0.0f, 0.0f, (float)width / (float)paddedWidth, (float)height / (float)paddedHeight)),
+                        GetQuadrangle(0.0f, 0.0f, (float)width / paddedWidth, (float)height / paddedHeight)),
                     quad,
                     AnimationElement.RotationMethod.None,
                     0.0f,
