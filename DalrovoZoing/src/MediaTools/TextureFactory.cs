@@ -292,17 +292,17 @@ namespace Dalrovo.Zoing.MediaTools
 
             // Calculate offsets
             var index = character == '.' ? 10 : (character == ':' ? 11 : character - '0');
-            var i = index / 4; // row
-            var j = index % 4; // column
+            var row = index / 4;
+            var column = index % 4;
 
-            var range = new AnimationElement(
-                new TextureArea(texture, GetQuadrangle(j / 4.0f, i * 0.3333f, 1.0f / 4.0f, 0.3333f)),
+            var glyph = new AnimationElement(
+                new TextureArea(texture, GetQuadrangle(column / 4.0f, row * 0.3333f, 1.0f / 4.0f, 0.3333f)),
                 GetMutableQuadrangle(-0.37503752f, -0.5f, 0.75007504f, 1.0f),
                 AnimationElement.RotationMethod.None, 
                 0.0f, 
                 Color.One);
 
-            return new GraphicElement(range, 1);
+            return new GraphicElement(glyph, 1);
         }
 
         /// <summary>
