@@ -335,7 +335,7 @@ namespace Dalrovo.Zoing.MediaTools
             quad.SaveState();
 
             // Put the rendered texture onto a GraphicElement and return it
-            var graphicElement = new GraphicElement(
+            return new GraphicElement(
                 new AnimationElement(
                     new TextureArea(
                         texture,
@@ -345,7 +345,6 @@ namespace Dalrovo.Zoing.MediaTools
                     0.0f,
                     Color.One),
                 1);
-            return graphicElement;
         }
     }
 }
