@@ -396,13 +396,13 @@ namespace Dalrovo.Zoing.GameUI
 
         private void ShareLevelCompletion()
         {
-            string dummy, dummy2;
-            ScoreSummary.GetScoreString(FramesElapsed, out dummy, 999, out dummy2);
+            string scoreString, bestScoreString;
+            ScoreSummary.GetScoreString(FramesElapsed, out scoreString, 999, out bestScoreString);
             // Status counts filled stars out of 3.
             string filled = new string('★', (int)_stars.Status);
             string unfilled = new string('☆', 3 - (int)_stars.Status);
             ResourceProvider.ShareAchievement(new ShareInfo(Level, _joinedScreenshot.Result,
-                string.Format("I just completed level {0} of Zoing in {1} for {2}{3}!", Level.Number, dummy, filled, unfilled),
+                string.Format("I just completed level {0} of Zoing in {1} for {2}{3}!", Level.Number, scoreString, filled, unfilled),
                 "http://www.zoing-game.example/zoing/download"));
         }
 
