@@ -238,7 +238,7 @@ namespace Dalrovo.Zoing.GameUI
                 // current is the fraction of the required time used, capped at 1. Below 0.5 the
                 // text is green; from 0.5 to 0.75 red rises to full; from 0.75 to 1 green falls to
                 // the saturation level.
-                var current = Math.Min(1, (float) FramesElapsed/(float) Level.RequiredScore);
+                var current = Math.Min(1, (float) FramesElapsed/Level.RequiredScore);
                 if (current < 0.5)
                 {
                     _scoreString.BaseColor = Constants.ColorText*
