@@ -76,8 +76,8 @@ namespace Dalrovo.Zoing.GameUI
             var boardUnits = scorePanelBounds.Height;
             // After the stars and the pause button, which is one unit wide, the space left is
             // split 40/60 between the level number and the score.
-            var panelCount = scorePanelBounds.Width - (boardUnits * 4);
-            var panelBounds = scorePanelBounds.Split(false, 0, panelCount * 0.4f, panelCount * 0.6f, (boardUnits * 3), boardUnits);
+            var textWidth = scorePanelBounds.Width - (boardUnits * 4);
+            var panelBounds = scorePanelBounds.Split(false, 0, textWidth * 0.4f, textWidth * 0.6f, (boardUnits * 3), boardUnits);
             _stars = new Stars(AddAnimationElement, panelBounds[2], GetDownDirection, ResourceProvider.TextureFactory.GetGraphicElement);
             if (!skipEntrances)
             {
