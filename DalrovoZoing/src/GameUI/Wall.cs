@@ -48,16 +48,16 @@ namespace Dalrovo.Zoing.GameUI
             // stops at 45 on its way past, so the last scaled frame is full size, and the clamp
             // below keeps any value from exceeding 1.
             if (_appearanceFrame <= 45.0) {
-                var num = _appearanceFrame / 45f;
+                var scale = _appearanceFrame / 45f;
 
                 // Seams just gradually appear
-                num = Math.Min(1.0f, num);
+                scale = Math.Min(1.0f, scale);
                 
                 if (IsHorizontal) {
-                    _graphic.ScaleBy(new Dalrovo.MediaFramework.Graphics.Size(num, 1f));
+                    _graphic.ScaleBy(new Dalrovo.MediaFramework.Graphics.Size(scale, 1f));
                 }
                 else {
-                    _graphic.ScaleBy(new Dalrovo.MediaFramework.Graphics.Size(1f, num));   
+                    _graphic.ScaleBy(new Dalrovo.MediaFramework.Graphics.Size(1f, scale));   
                 }
 
                 // The counter advances by elapsed ticks rather than by one, so the growth time
