@@ -61,12 +61,12 @@ namespace Dalrovo.Zoing.Physics
 					_ship = new ShipDetails(collision.Ship);
 				}
 
-				ShipToShipCollision stsCollision = _collision as ShipToShipCollision;
+				ShipToShipCollision shipToShip = _collision as ShipToShipCollision;
 
-				if (stsCollision != null)
+				if (shipToShip != null)
 				{
 					// Only the first of Others is recorded.
-					_other = new ShipDetails(stsCollision.Others.First());
+					_other = new ShipDetails(shipToShip.Others.First());
 				}
 
 				// Values are copied now, so later ship movement does not change logged history.
