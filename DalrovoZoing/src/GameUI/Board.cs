@@ -81,12 +81,12 @@ namespace Dalrovo.Zoing.GameUI
             _stars = new Stars(AddAnimationElement, panelBounds[2], GetDownDirection, ResourceProvider.TextureFactory.GetGraphicElement);
             if (!skipEntrances)
             {
-                _stars.Alpha.BeginAnimation(0, 1, 60);
+                _stars.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
             }
             _scoreString = new TextString(AddAnimationElement, ResourceProvider.TextureFactory.GetCharacter, panelBounds[1], Constants.ColorText, GetDownDirection, TextString.RotationMethod.IndividualLetters);
             if (!skipEntrances)
             {
-                _scoreString.Alpha.BeginAnimation(0, 1, 60);
+                _scoreString.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
             }
             // With a percentage of zero there is no score panel, so the score, stars and level
             // number are neither updated nor drawn.
@@ -95,7 +95,7 @@ namespace Dalrovo.Zoing.GameUI
             _levelNumberString = new TextString(AddAnimationElement, ResourceProvider.TextureFactory.GetCharacter, panelBounds[0], Constants.ColorTextLevelNumber, GetDownDirection, TextString.RotationMethod.IndividualLetters);
             if (!skipEntrances)
             {
-                _levelNumberString.Alpha.BeginAnimation(0, 1, 60);
+                _levelNumberString.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
             }
             _levelNumberString.Text = string.Format("{0}/{1}", level.Number, levelCount);
 
@@ -182,7 +182,7 @@ namespace Dalrovo.Zoing.GameUI
                     _countdownText = null;
                     // The pause button stays hidden until the countdown ends, so the game cannot
                     // be paused during it.
-                    _pause.Alpha.BeginAnimation(0, 1, 60);
+                    _pause.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
                     return true;
                 }
                 _countdownText = new TextString(AddAnimationElement, ResourceProvider.TextureFactory.GetCharacter, new Rectangle(ScreenSizeInBoardUnits * 0.3f, CenterOfScreenInBoardUnits), Constants.ColorText, GetDownDirection, TextString.RotationMethod.AllText);
@@ -558,10 +558,10 @@ namespace Dalrovo.Zoing.GameUI
         {
             ResourceProvider.AdManager.ShowAd(AdUnit.Pause);
             _shade.Alpha.BeginAnimation(0, Constants.ColorAreaDim.Alpha, 30);
-            _replay.Alpha.BeginAnimation(0, 1, 60);
+            _replay.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
             _continue.Bounds.BeginAnimation(_pauseFinishBounds, 30);
-            _continue.Alpha.BeginAnimation(0, 1, 60);
-            _abort.Alpha.BeginAnimation(0, 1, 60);
+            _continue.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
+            _abort.Alpha.BeginAnimation(0, 1, Constants.AnimationDuration);
             // The pause button moves to the menu position and fades out while the continue button
             // takes its place, so the two seem to change into each other.
             _pause.Bounds.BeginAnimation(_pauseFinishBounds, 30);
