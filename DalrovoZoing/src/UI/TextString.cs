@@ -186,13 +186,13 @@ namespace Dalrovo.Zoing.UI
 
             {
                 var i = 1;
-                for (var list = _textHistory.First; list != null; list = list.Next)
+                for (var frame = _textHistory.First; frame != null; frame = frame.Next)
                 {
                     // Older frames get a lower alpha, which leaves a fading trail behind moving
                     // glyphs.
                     var alpha = (alphaPerTick * i * 0.5f);
 
-                    foreach (var character in list.Value)
+                    foreach (var character in frame.Value)
                     {
                         character.AdjustColor(new Color(BaseColor.Red, BaseColor.Green, BaseColor.Blue, alpha));
                         character.Animate();
