@@ -85,7 +85,7 @@ namespace Dalrovo.Zoing.Screens
 			// Picks a random entrance style uniformly from every value except the first (None), by
 			// drawing from [0, count - 1) and adding 1. When entrances are skipped, the cast of 0
 			// selects None so poles start at their final positions.
-			_poleEntranceAnimation = (Pole.EntranceAnimation)(_skipEntrances ? 0 : Constants.Random.Next(typeof(Pole.EntranceAnimation).GetEnumValues().Length - 1) + 1); // Omit Nothing
+			_poleEntranceAnimation = (Pole.EntranceAnimation)(_skipEntrances ? 0 : Constants.Random.Next(typeof(Pole.EntranceAnimation).GetEnumValues().Length - 1) + 1); // Omit None
 			_ungroupedPoles = new List<Pole>();
 			_entrancePoles = InitializePoles(info.PolePositions, _poleEntranceAnimation);
 
