@@ -285,7 +285,7 @@ namespace Dalrovo.ZoingAndroid
         {
             // Offline mode logs to Firebase. Otherwise logging goes to the console, and benchmark
             // data goes to LogBenchmarkDataAsync.
-            ZoingLogger logger = Constants.HasMode(RunModes.OfflineMode) ? new FirebaseLogger() : (ZoingLogger)new LocalLogger(Console.WriteLine, LogBenchmarkDataAsync);
+            ZoingLogger logger = Constants.HasMode(RunModes.OfflineMode) ? new FirebaseLogger() : new LocalLogger(Console.WriteLine, LogBenchmarkDataAsync);
 
             FileManager fileManager = CreateFileManager();
             Settings settings = CreateSettings(fileManager, logger);
