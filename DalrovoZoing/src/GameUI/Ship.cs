@@ -211,7 +211,7 @@ namespace Dalrovo.Zoing.GameUI
 						}
 						// Others is enumerated a second time here, so it must yield the same items
 						// each time.
-						newPosition /= (float)(shipCollision.Others.Count() + 1);
+						newPosition /= shipCollision.Others.Count() + 1;
 						Direction = Direction.Opposite();
 					}
 					else {

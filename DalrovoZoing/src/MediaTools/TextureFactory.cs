@@ -241,7 +241,7 @@ namespace Dalrovo.Zoing.MediaTools
             // honours the sequence type, cycles and rotation.
             return frames.Length == 1
                        ? new GraphicElement(frames[0], details.Speed)
-                       : (IGraphicElement)new GraphicElementSequence(frames, details.Sequence, details.AnimationCycles, details.Rotation, details.Speed);
+                       : new GraphicElementSequence(frames, details.Sequence, details.AnimationCycles, details.Rotation, details.Speed);
         }
 
         /// <summary>

@@ -283,8 +283,8 @@ namespace Dalrovo.Zoing.Screens
                 // A touching step is closed as a finished drag at its end, before the next step
                 // begins; a non-touching step only moves the finger.
                 Action gestureCompleteCallback = step.TouchScreen ?
-                    (Action)(() => { HandleTouch(BoardToScreen(_finger.Bounds.PreviousValue.Center), BoardToScreen(_finger.Bounds.Value.Center), finished: true); base.HandleBoardTouch(_finger.Bounds.PreviousValue.Center, _finger.Bounds.Value.Center, finished: true); DoTutorialSteps(queue); }) :
-                    (Action)(() => DoTutorialSteps(queue));
+                    () => { HandleTouch(BoardToScreen(_finger.Bounds.PreviousValue.Center), BoardToScreen(_finger.Bounds.Value.Center), finished: true); base.HandleBoardTouch(_finger.Bounds.PreviousValue.Center, _finger.Bounds.Value.Center, finished: true); DoTutorialSteps(queue); } :
+                    () => DoTutorialSteps(queue);
 
                 _finger.BeginAnimation
                 (

@@ -106,7 +106,7 @@ namespace Dalrovo.Zoing.UI
                     this._scrollBaseDistance = this._scrolledRows;
                 }
 
-                this._recentTouches.AddLast(new Tuple<Point, float>(finish, (float)this._touchTimer.ElapsedMilliseconds));
+                this._recentTouches.AddLast(new Tuple<Point, float>(finish, this._touchTimer.ElapsedMilliseconds));
                 if (this._recentTouches.Count > 5)
                 {
                     this._recentTouches.RemoveFirst();
